@@ -1,0 +1,751 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using VelleLio.Controls;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+
+namespace VelleLio
+{
+    public static class Command
+    {
+        public static ServerController GetServerInstance()
+        {
+            return ServerController.Instance;
+        }
+
+        public static SDKController GetSDKController()
+        {
+            return SDKController.Instance;
+        }
+
+        public static void HttpRequest(string url, out bool state, out string retString)
+        {
+            state = false;
+            retString = "";
+            if (url == null || url.Length < 1)
+            {
+                return;
+            }
+            try
+            {
+                ServicePointManager.DefaultConnectionLimit = 200;
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+                httpWebRequest.Method = "GET";
+                httpWebRequest.ContentType = "application/json";
+                using (Stream responseStream = ((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream())
+                {
+                    using (StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8")))
+                    {
+                        state = true;
+                        retString = streamReader.ReadToEnd();
+                    }
+                }
+            }
+            catch (WebException ex)
+            {
+                retString = ex.Message;
+            }
+        }
+
+        public static void HttpAsyncRequest(string url, string reqMethod, AsyRequetCallback callback, object ob = null, string postData = "")
+        {
+            Stream stream = null;
+            try
+            {
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                httpWebRequest.Method = reqMethod;
+                if (reqMethod.ToUpper() == "POST")
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(postData);
+                    httpWebRequest.ContentLength = (long)bytes.Length;
+                    stream = httpWebRequest.GetRequestStream();
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+                httpWebRequest.BeginGetResponse(new AsyncCallback(HttpCallback), new AsyResultTag
+                {
+                    obj = ob,
+                    callback = callback,
+                    req = httpWebRequest
+                });
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                if (stream != null)
+                {
+                    stream.Close();
+                }
+            }
+        }
+
+        private static void HttpCallback(IAsyncResult asynchronousResult)
+        {
+            int num = 0;
+            string text = "";
+            AsyResultTag asyResultTag = new AsyResultTag();
+            WebException ex = null;
+            try
+            {
+                asyResultTag = (asynchronousResult.AsyncState as AsyResultTag);
+                HttpWebResponse httpWebResponse = asyResultTag.req.EndGetResponse(asynchronousResult) as HttpWebResponse;
+                Stream responseStream = httpWebResponse.GetResponseStream();
+                StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
+                text = streamReader.ReadToEnd();
+                streamReader.Close();
+                responseStream.Close();
+                num = (int)httpWebResponse.StatusCode;
+            }
+            catch (WebException ex2)
+            {
+                if (ex2.Response != null)
+                {
+                    num = (int)((HttpWebResponse)ex2.Response).StatusCode;
+                }
+                ex = ex2;
+            }
+            asyResultTag.callback(asyResultTag.obj, text, num, ex);
+        }
+
+        public static bool StartProcess(string filename, string[] args)
+        {
+            try
+            {
+                string text = "";
+                foreach (string str in args)
+                {
+                    text = text + str + " ";
+                }
+                text = text.Trim();
+                ProcessStartInfo processStartInfo = new ProcessStartInfo(filename, text);
+                Process process = new Process();
+                process.StartInfo = processStartInfo;
+                string text2 = filename.Substring(0, filename.LastIndexOf("\\"));
+                processStartInfo.WorkingDirectory = text2;
+                processStartInfo.UseShellExecute = false;
+                process.Start();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("启动应用程序时出错！原因：" + ex.Message);
+            }
+            return false;
+        }
+
+        public static void GetRecommentServer(SrvList srvlist, out string recommentId, out JObject recommentlist)
+        {
+            recommentId = "";
+            recommentlist = new JObject();
+            if (srvlist.referArr != null && srvlist.referArr.Count > 0)
+            {
+                int num = new Random(Utils.GetNewSeed()).Next(0, srvlist.referArr.Count);
+                for (int i = 0; i < srvlist.referArr.Count; i++)
+                {
+                    string text = srvlist.referArr[i];
+                    recommentlist[text] = true;
+                    if (i == num)
+                    {
+                        recommentId = text;
+                        break;
+                    }
+                }
+                return;
+            }
+            if (srvlist.refer != null && srvlist.refer.Count<char>() > 0)
+            {
+                recommentId = srvlist.refer;
+            }
+        }
+
+        public static bool IsRecomment(string serverId, string recommentId, JObject recommentlist)
+        {
+            try
+            {
+                if (recommentId == serverId || recommentlist[serverId] != null)
+                {
+                    return true;
+                }
+            }
+            catch
+            {
+            }
+            return false;
+        }
+
+        public static void GetShowServerList(SrvList _srvList, bool newPlayer, string recommentId, JObject recommentlist, out SrvInfo _recommentSrvInfo, out List<SrvInfo> _allSrvList, out List<SrvInfo> _filterSrvList)
+        {
+            _recommentSrvInfo = null;
+            _allSrvList = new List<SrvInfo>();
+            _filterSrvList = new List<SrvInfo>();
+            for (int i = 0; i < _srvList.serverData.Count; i++)
+            {
+                SrvInfo srvInfo = _srvList.serverData[i];
+                string srvid = srvInfo.srvid;
+                if (newPlayer)
+                {
+                    if (!IsRecomment(srvid, recommentId, recommentlist))
+                    {
+                        srvInfo.state = "5";
+                    }
+                }
+                else if (srvInfo.state != "5" && srvInfo.state != "4" && !IsRecomment(srvid, recommentId, recommentlist))
+                {
+                    srvInfo.state = "3";
+                }
+                if (srvInfo.state != "5")
+                {
+                    _filterSrvList.Add(srvInfo);
+                }
+                _allSrvList.Add(srvInfo);
+                if (recommentId.Length > 0 && recommentId == srvid)
+                {
+                    _recommentSrvInfo = srvInfo;
+                }
+            }
+        }
+        
+        public static List<GroupData> GetGroupData(List<SrvInfo> _showSrvList, SrvList _srvList, int _serverShowCount)
+        {
+            List<GroupData> list = new List<GroupData>();
+            List<SrvInfo> list2 = new List<SrvInfo>();
+            if (_showSrvList == null)
+            {
+                return list;
+            }
+            if (_srvList.serverGroup != null && _srvList.serverGroup.Count > 0)
+            {
+                foreach (SrvGroup srvGroup in _srvList.serverGroup)
+                {
+                    GroupData groupData = new GroupData();
+                    groupData.name = srvGroup.name;
+                    groupData.serverList = new List<SrvInfo>();
+                    groupData.tag = srvGroup.tag;
+                    list.Add(groupData);
+                }
+            }
+            for (int i = 0; i < _showSrvList.Count; i++)
+            {
+                SrvInfo srvInfo = _showSrvList[i];
+                if (srvInfo != null)
+                {
+                    string tag = srvInfo.tag;
+                    if (tag != null && tag.Length > 0)
+                    {
+                        using (List<GroupData>.Enumerator enumerator2 = list.GetEnumerator())
+                        {
+                            while (enumerator2.MoveNext())
+                            {
+                                GroupData groupData2 = enumerator2.Current;
+                                if (groupData2.tag == tag)
+                                {
+                                    groupData2.serverList.Add(srvInfo);
+                                    break;
+                                }
+                            }
+                            continue;
+                        }
+                    }
+                    list2.Add(srvInfo);
+                }
+            }
+            int num = 1;
+            int count = list.Count;
+            int v = (int)Math.Ceiling(list2.Count * 1.0f / _serverShowCount);
+            num = Math.Max(num, count + v) - count;
+            if (num > 0)
+            {
+                for (int j = 0; j < num; j++)
+                {
+                    GroupData groupData3 = new GroupData();
+                    groupData3.name = string.Format("{0}-{1}", j * _serverShowCount + 1, j * _serverShowCount + _serverShowCount);
+                    groupData3.serverList = new List<SrvInfo>();
+                    list.Add(groupData3);
+                }
+            }
+            if (list2.Count > 0)
+            {
+                for (int k = 0; k < list2.Count; k++)
+                {
+                    int index = count - 1 + (int)Math.Ceiling((k + 1) * 1f / _serverShowCount);
+                    GroupData groupData4 = list[index];
+                    if (groupData4 != null)
+                    {
+                        groupData4.serverList.Add(list2[k]);
+                    }
+                }
+            }
+            return list;
+        }
+
+        public static ImageList RequestImage(string url)
+        {
+            bool text;
+            string text2;
+            Command.HttpRequest(url, out text, out text2);
+            if (text)
+            {
+                try
+                {
+                    return JsonConvert.DeserializeObject<ImageList>(text2);
+                }
+                catch
+                {
+                }
+            }
+            return null;
+        }
+
+        public static NoticeList RequestNotice(string url)
+        {
+            bool text;
+            string text2;
+            Command.HttpRequest(url, out text, out text2);
+            if (text)
+            {
+                try
+                {
+                    return JsonConvert.DeserializeObject<NoticeList>(text2);
+                }
+                catch
+                {
+                }
+            }
+            return null;
+        }
+
+        public static string RequestSelfIP(string url)
+        {
+            bool result;
+            string text;
+            Command.HttpRequest(url, out result, out text);
+            if (result)
+            {
+                return text;
+            }
+            return "";
+        }
+
+        public static bool CheckUpdate(string localVersion, string serverVersion)
+        {
+            return localVersion == null || Utils.cmpVersion(localVersion, serverVersion) == 1;
+        }
+
+        public static bool CheckDownload(string selectGame)
+        {
+            string gameName = GetServerInstance().GetGameName(selectGame);
+            return GetServerInstance()._localGameVersion == null || !File.Exists(Utils.getGameStartPath(GetServerInstance()._selectGame, gameName));
+        }
+
+        public static void WriteLocalVersion(string gameId)
+        {
+            string gameVersionPath = Utils.getGameVersionPath(gameId);
+            if (!File.Exists(gameVersionPath))
+            {
+                FileStream fileStream = null;
+                string directoryName = Path.GetDirectoryName(gameVersionPath);
+                if (!Directory.Exists(directoryName))
+                {
+                    Directory.CreateDirectory(directoryName);
+                }
+                fileStream = new FileStream(gameVersionPath, FileMode.Create, FileAccess.ReadWrite);
+                fileStream.Close();
+            }
+            File.WriteAllText(gameVersionPath, JsonConvert.SerializeObject(GetServerInstance()._gameVersion));
+        }
+
+        public static void DownloadImage(string url, string path, System.Windows.Controls.Image img, Window window)
+        {
+            WebResponse webResponse = null;
+            WebRequest webRequest = WebRequest.Create(url);
+            try
+            {
+                webResponse = webRequest.GetResponse();
+                if (webResponse == null)
+                {
+                    return;
+                }
+                ThreadPool.QueueUserWorkItem(delegate(object obj)
+                {
+                    Stream responseStream = webResponse.GetResponseStream();
+                    Stream stream = new FileStream(path, FileMode.Create);
+                    byte[] array = new byte[1024];
+                    int num2 = responseStream.Read(array, 0, array.Length);
+                    while (num2 > 0)
+                    {
+                        stream.Write(array, 0, num2);
+                        num2 = responseStream.Read(array, 0, array.Length);
+                    }
+                    responseStream.Close();
+                    stream.Close();
+                    window.Dispatcher.Invoke(new DownloadImageAction(DownloadImageHandle), new object[]
+                    {
+                        img,
+                        path
+                    });
+                }, null);
+            }
+            catch
+            {
+            }
+        }
+
+        public static void DownloadImageHandle(System.Windows.Controls.Image img, string path)
+        {
+            img.Source = new BitmapImage(new Uri(path));
+        }
+
+        public static SrvInfo GetSrvInfoById(string srvId, List<SrvInfo> srvList)
+        {
+            if (srvList == null)
+            {
+                return null;
+            }
+            for (int i = 0; i < srvList.Count; i++)
+            {
+                SrvInfo srvInfo = srvList[i];
+                if (srvInfo.srvid == srvId)
+                {
+                    return srvInfo;
+                }
+            }
+            return null;
+        }
+
+        public static void DownloadHttpFile(string url, bool _firstInstall, ProgressControl2 UpdateProgress, string filePath, string gamePath, string gameId, Window window, Delegate downloadBegin, Delegate downloadUpdate, Delegate downloadCompleted)
+        {
+            WebRequest webRequest = WebRequest.Create(url);
+            try
+            {
+                ServicePointManager.DefaultConnectionLimit = 200;
+                WebResponse response = webRequest.GetResponse();
+                if (response == null)
+                {
+                    return;
+                }
+                window.Dispatcher.Invoke(downloadBegin, new object[]
+                {
+                    response.ContentLength
+                });
+                ThreadPool.QueueUserWorkItem(delegate (object obj)
+                {
+                    Stream responseStream = response.GetResponseStream();
+                    Stream stream = new FileStream(filePath, FileMode.Create);
+                    byte[] array = new byte[1024];
+                    long arg = 0L;
+                    int num = responseStream.Read(array, 0, array.Length);
+                    while (num > 0)
+                    {
+                        stream.Write(array, 0, num);
+                        arg += (long)num;
+                        window.Dispatcher.Invoke(downloadUpdate, new object[] {
+                            arg
+                        });
+                        num = responseStream.Read(array, 0, array.Length);
+                    }
+                    responseStream.Close();
+                    stream.Close();
+                    window.Dispatcher.Invoke(downloadCompleted, new object[] {
+                        filePath,
+                        gamePath,
+                        gameId
+                    });
+                }, null);
+            }
+            catch (WebException ex)
+            {
+                MessageBox.Show(ex.Message, "提示DownLoad");
+            }
+        }
+
+        public static void UnzipFile(string filePath, string gamePath, string gameId, Window window, Delegate uzipSuccess)
+        {
+            Console.WriteLine("下载完成 正在解压");
+            ThreadPool.QueueUserWorkItem(delegate (object obj) {
+                string text = filePath.Replace(".tmp", "");
+                if (File.Exists(text))
+                {
+                    File.Delete(text);
+                }
+                var st = new FileInfo(filePath);
+                st.MoveTo(text);
+                string directoryName = gamePath;
+                new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(text, directoryName, "");
+                window.Dispatcher.Invoke(uzipSuccess, new object[]
+                {
+                    gameId
+                });
+                Console.WriteLine("解压完成");
+                File.Delete(text);
+            }, null);
+        }
+
+        public static string RequestBgUrl()
+        {
+            SDKController instance = GetSDKController();
+            string bgUrl = instance.GetBgUrl();
+            bool flag;
+            string s;
+            Command.HttpRequest(bgUrl, out flag, out s);
+            if (flag)
+            {
+                try
+                {
+                    LauncherBgList launcherBgList = JsonConvert.DeserializeObject<LauncherBgList>(s);
+                    string bgVersion = instance.GetBgVersion();
+                    for (int i = 0; i < launcherBgList.bg.Count; i++)
+                    {
+                        LauncherBg launcherBg = launcherBgList.bg[i];
+                        if (launcherBg.version == bgVersion)
+                        {
+                            return launcherBg.img;
+                        }
+                    }
+                }
+                catch
+                {
+                }
+            }
+            return null;
+        }
+
+        public static void RequestRoleInfo(string url)
+        {
+            ServerController instance = ServerController.Instance;
+            SDKController instance2 = SDKController.Instance;
+            instance._realRoleServerList = null;
+            try
+            {
+                string selectGame = instance._selectGame;
+                ModelData modelDataByGame = instance.GetModelDataByGame(selectGame);
+                if (modelDataByGame == null)
+                {
+                    return;
+                }
+                string client = modelDataByGame.operid;
+                string text = Utils.BuildQuery(new Dictionary<string, string>
+                {
+                    {
+                        "platform",
+                        instance._channelId
+                    },
+                    {
+                        "operid",
+                        client
+                    },
+                    {
+                        "loginname",
+                        instance2._uid
+                    },
+                    {
+                        "type",
+                        "query"
+                    }
+                });
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                bool flag;
+                string s;
+                Command.HttpPost(url, bytes, out flag, out s);
+                if (flag)
+                {
+                    JArray httpJson = Utils.GetHttpJson(s);
+                    instance._realRoleServerList = httpJson;
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        public static string HttpPost(string url, byte[] postData, out bool state, out string retString)
+        {
+            state = false;
+            retString = "";
+            try
+            {
+                ServicePointManager.DefaultConnectionLimit = 200;
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
+                httpWebRequest.Method = "POST";
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded;charset=utf-8";
+                httpWebRequest.KeepAlive = false;
+                using (Stream requestStream = httpWebRequest.GetRequestStream())
+                {
+                    requestStream.Write(postData, 0, postData.Length);
+                }
+                Utils.SetCertificatePolicy();
+                HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                using (Stream responseStream = httpWebResponse.GetResponseStream())
+                {
+                    using (StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("UTF-8")))
+                    {
+                        retString = streamReader.ReadToEnd();
+                        httpWebRequest.Abort();
+                        httpWebResponse.Close();
+                        state = true;
+                    }
+                }
+            }
+            catch (WebException ex)
+            {
+                retString = ex.Message;
+            }
+            return retString;
+        }
+
+        public static string GetSDKUrl()
+        {
+            try
+            {
+                return Define.sdk_url[Define.SDK_ID];
+            }
+            catch
+            {
+            }
+            return string.Empty;
+        }
+
+        public static string GetSDKSubject()
+        {
+            try
+            {
+                return Define.sdk_subject[Define.SDK_ID];
+            }
+            catch
+            {
+            }
+            return string.Empty;
+        }
+
+        public static void RenameFontFile(string gameId)
+        {
+            try
+            {
+                string gameFilePath = Utils.getGameFilePath(gameId);
+                string text = gameFilePath + "mod_launcher\\stab\\fonts\\font.ttf";
+                if (File.Exists(text))
+                {
+                    FileInfo fileInfo = new FileInfo(text);
+                    string destFileName = gameFilePath + "mod_launcher\\stab\\fonts\\" + Utils.GetTimestamp();
+                    fileInfo.MoveTo(destFileName);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static string GetErrorStr(string str)
+        {
+            if (str != null)
+            {
+                if (str.IndexOf("\\") >= 0)
+                {
+                    return "\\";
+                }
+                if (str.IndexOf(" ") >= 0)
+                {
+                    return "空格";
+                }
+            }
+            return null;
+        }
+
+        public static void checkMultiGameModData()
+        {
+            ServerController instance = GetServerInstance();
+            SDKController sdkController = GetSDKController();
+
+            try
+            {
+                if (instance._modelList != null)
+                {
+                    string getRegtimeUrl = instance._modelList.GetRegtimeUrl;
+                    string uid = sdkController._uid;
+                    if (getRegtimeUrl != null && getRegtimeUrl.Length > 0 && uid != null && uid.Length > 0)
+                    {
+                        bool state;
+                        string retString;
+                        string postString = "uid=" + uid;
+                        byte[] postData = Encoding.UTF8.GetBytes(postString);
+                        HttpPost(getRegtimeUrl, postData, out state, out retString);
+                        if (state)
+                        {
+                            JArray httpJson = Utils.GetHttpJson(retString);
+                            if (((object)httpJson[0]["status"]).ToString() == "0")
+                            {
+                                int regtime = int.Parse(JObject.Parse(((object)httpJson[0]["data"]).ToString())["reg_time"].ToString());
+                                instance.SaveRegTime(regtime);
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        public static bool checkModuleVisible(string modID)
+        {
+            ServerController instance = GetServerInstance();
+            SDKController sdkController = GetSDKController();
+
+            int regtime = instance._reg_time;
+            string refID = instance.GetReferModuleID();
+            try
+            {
+                if (modID == refID)
+                {
+                    return true;
+                }
+                if (regtime > 0)
+                {
+                    int days1 = instance.GetOpenDay(modID);
+                    int days = (int)Math.Round(regtime / (60 * 60 * 24) * 1.0f);
+                    if (days1 == -1)
+                    {
+                        return false;
+                    }
+                    else if (days1 == 0)
+                    {
+                        return true;
+                    }
+                    else if (days >= days1)
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch
+            {
+            }
+            return false;
+        }
+
+        private class AsyResultTag
+        {
+            public object obj { get; set; }
+
+            public HttpWebRequest req { get; set; }
+
+            public AsyRequetCallback callback { get; set; }
+        }
+
+        public delegate void AsyRequetCallback(object asyObj, string respStr, int statusCode, WebException webEx);
+
+        public delegate void DownloadImageAction(System.Windows.Controls.Image img, string path);
+    }
+}
