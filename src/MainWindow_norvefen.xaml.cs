@@ -966,6 +966,7 @@ namespace VelleLio
             this._xmlRoot.AppendChild(xmlElement);
           }
           xmlElement.SetAttribute("LastLoginServer", this._serverInstance._selectServerId);
+          this._xmlRoot.SetAttribute("LastSelectGame", this._serverInstance._selectGame);
           xmlElement.SetAttribute("Resolution", resolution);
           this._startGame = gameName;
           try
@@ -2073,6 +2074,7 @@ namespace VelleLio
     {
       base.Dispatcher.Invoke(new Action(delegate
       {
+        this.RequestBg();
         this.RequestModelList();
         bool firstInstall = this._firstInstall;
         if (firstInstall)
