@@ -29,7 +29,6 @@ namespace Xxtea
 
             int n = v.Length;
             uint z = v[n - 1];
-            uint y;
             uint sum = 0;
             for (int rounds = 6 + 52 / n; rounds > 0; rounds--)
             {
@@ -37,7 +36,7 @@ namespace Xxtea
                 uint e = (sum >> 2) & 3;
                 for (int p = 0; p < n; p++)
                 {
-                    y = v[(p + 1) % n];
+                    uint y = v[(p + 1) % n];
                     uint mx = (((z >> 5) ^ (y << 2)) + ((y >> 3) ^ (z << 4))) ^ ((sum ^ y) + (k[(p & 3) ^ e] ^ z));
                     z = v[p] += mx;
                 }
