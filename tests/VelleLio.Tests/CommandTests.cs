@@ -7,7 +7,7 @@ namespace VelleLio.Tests
 {
     public class CommandTests
     {
-        private static ServerController SelectGame(ModelData game)
+        internal static ServerController SelectGame(ModelData game)
         {
             ServerController sc = ServerController.Instance;
             sc._modelList = new ModelList { modData = new List<ModelData> { game } };

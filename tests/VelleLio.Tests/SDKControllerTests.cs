@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -8,9 +7,7 @@ namespace VelleLio.Tests
     {
         private static ServerController SelectGame()
         {
-            ServerController sc = ServerController.Instance;
-            sc._modelList = new ModelList { modData = new List<ModelData> { new ModelData { id = "mod_a", operid = "op1", gid = "g1" } } };
-            sc._selectGame = "mod_a";
+            ServerController sc = CommandTests.SelectGame(new ModelData { id = "mod_a", operid = "op1", gid = "g1" });
             sc.agent_id = "12";
             sc.place_id = "34";
             return sc;
