@@ -125,18 +125,6 @@ namespace GameServer
             return new JObject { { "status", 0 }, { "data", data } };
         }
 
-        private static Account Find(Func<Account, bool> match)
-        {
-            foreach (Account account in _accounts)
-            {
-                if (match(account))
-                {
-                    return account;
-                }
-            }
-            return null;
-        }
-
         private static Account Add(string uname, string pwd)
         {
             Account account = new Account { uid = (10001 + _accounts.Count).ToString(), uname = uname, pwd = pwd };
@@ -158,7 +146,7 @@ namespace GameServer
             {
                 return Status(1, "账号和密码不能为空");
             }
-            if (Find(a => a.uname == uname) != null)
+            if (_accounts.Find(a => a.uname == uname) != null)
             {
                 return Status(1, "账号已存在");
             }
@@ -176,7 +164,7 @@ namespace GameServer
 
         private static JObject Login(NameValueCollection form)
         {
-            Account account = Find(a => a.uname == form["uname"] && a.pwd != null && a.pwd == form["pwd"]);
+            Account account = _accounts.Find(a => a.uname == form["uname"] && a.pwd != null && a.pwd == form["pwd"]);
             if (account == null)
             {
                 return Status(1, "账号或密码错误");
@@ -193,7 +181,7 @@ namespace GameServer
 
         private static JObject BindName(NameValueCollection form)
         {
-            Account account = Find(a => a.uid == form["userid"] && a.sessionid == form["sessionid"]);
+            Account account = _accounts.Find(a => a.uid == form["userid"] && a.sessionid == form["sessionid"]);
             if (account == null)
             {
                 return Status(1, "请重新登录");
@@ -214,7 +202,7 @@ namespace GameServer
 
         private static JObject RegTime(NameValueCollection form)
         {
-            Account account = Find(a => a.uid == form["uid"]);
+            Account account = _accounts.Find(a => a.uid == form["uid"]);
             if (account == null)
             {
                 return Status(1, "没有这个用户");
@@ -235,7 +223,7 @@ namespace GameServer
                 Reply(context, "prevUrl is missing", "text/plain");
                 return;
             }
-            Account account = Find(a => a.uname == kind + "_user") ?? Add(kind + "_user", null);
+            Account account = _accounts.Find(a => a.uname == kind + "_user") ?? Add(kind + "_user", null);
             if (account.openid.Length < 1)
             {
                 account.openid = Guid.NewGuid().ToString("N");
