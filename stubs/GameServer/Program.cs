@@ -139,6 +139,11 @@ namespace GameServer
             return account;
         }
 
+        private static bool HasRealName(NameValueCollection form)
+        {
+            return form["truename"] != null && form["truename"].Length > 0 && form["id_card"] != null && form["id_card"].Length > 0;
+        }
+
         private static JObject Register(NameValueCollection form)
         {
             string uname = form["uname"];
@@ -151,7 +156,7 @@ namespace GameServer
                 return Status(1, "账号已存在");
             }
             Account account = Add(uname, form["pwd"]);
-            if (form["truename"] != null && form["truename"].Length > 0 && form["id_card"] != null && form["id_card"].Length > 0)
+            if (HasRealName(form))
             {
                 account.fcm = "1";
             }
@@ -186,7 +191,7 @@ namespace GameServer
             {
                 return Status(1, "请重新登录");
             }
-            if (form["truename"] == null || form["truename"].Length < 1 || form["id_card"] == null || form["id_card"].Length < 1)
+            if (!HasRealName(form))
             {
                 return Status(1, "请输入真实姓名和身份证号码");
             }
