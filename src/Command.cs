@@ -54,6 +54,10 @@ namespace VelleLio
             }
             catch (WebException ex)
             {
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
                 retString = ex.Message;
             }
         }
@@ -80,8 +84,9 @@ namespace VelleLio
                     req = httpWebRequest
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                callback(ob, "", 0, ex as WebException ?? new WebException(ex.Message, ex));
             }
             finally
             {
@@ -114,6 +119,7 @@ namespace VelleLio
                 if (ex2.Response != null)
                 {
                     num = (int)((HttpWebResponse)ex2.Response).StatusCode;
+                    ex2.Response.Close();
                 }
                 ex = ex2;
             }
@@ -160,7 +166,6 @@ namespace VelleLio
                     if (i == num)
                     {
                         recommentId = text;
-                        break;
                     }
                 }
                 return;
@@ -380,17 +385,34 @@ namespace VelleLio
                 }
                 ThreadPool.QueueUserWorkItem(delegate(object obj)
                 {
-                    Stream responseStream = webResponse.GetResponseStream();
-                    Stream stream = new FileStream(path, FileMode.Create);
-                    byte[] array = new byte[1024];
-                    int num2 = responseStream.Read(array, 0, array.Length);
-                    while (num2 > 0)
+                    Stream stream = null;
+                    try
                     {
-                        stream.Write(array, 0, num2);
-                        num2 = responseStream.Read(array, 0, array.Length);
+                        Stream responseStream = webResponse.GetResponseStream();
+                        stream = new FileStream(path, FileMode.Create);
+                        byte[] array = new byte[1024];
+                        int num2 = responseStream.Read(array, 0, array.Length);
+                        while (num2 > 0)
+                        {
+                            stream.Write(array, 0, num2);
+                            num2 = responseStream.Read(array, 0, array.Length);
+                        }
+                        responseStream.Close();
+                        stream.Close();
                     }
-                    responseStream.Close();
-                    stream.Close();
+                    catch
+                    {
+                        if (stream != null)
+                        {
+                            stream.Close();
+                            File.Delete(path);
+                        }
+                        return;
+                    }
+                    finally
+                    {
+                        webResponse.Close();
+                    }
                     window.Dispatcher.Invoke(new DownloadImageAction(DownloadImageHandle), new object[]
                     {
                         img,
@@ -442,22 +464,39 @@ namespace VelleLio
                 });
                 ThreadPool.QueueUserWorkItem(delegate (object obj)
                 {
-                    Stream responseStream = response.GetResponseStream();
-                    Stream stream = new FileStream(filePath, FileMode.Create);
-                    byte[] array = new byte[1024];
-                    long arg = 0L;
-                    int num = responseStream.Read(array, 0, array.Length);
-                    while (num > 0)
+                    Stream stream = null;
+                    try
                     {
-                        stream.Write(array, 0, num);
-                        arg += (long)num;
-                        window.Dispatcher.Invoke(downloadUpdate, new object[] {
-                            arg
-                        });
-                        num = responseStream.Read(array, 0, array.Length);
+                        Stream responseStream = response.GetResponseStream();
+                        stream = new FileStream(filePath, FileMode.Create);
+                        byte[] array = new byte[1024];
+                        long arg = 0L;
+                        int num = responseStream.Read(array, 0, array.Length);
+                        while (num > 0)
+                        {
+                            stream.Write(array, 0, num);
+                            arg += (long)num;
+                            window.Dispatcher.Invoke(downloadUpdate, new object[] {
+                                arg
+                            });
+                            num = responseStream.Read(array, 0, array.Length);
+                        }
+                        responseStream.Close();
+                        stream.Close();
                     }
-                    responseStream.Close();
-                    stream.Close();
+                    catch (Exception ex)
+                    {
+                        if (stream != null)
+                        {
+                            stream.Close();
+                        }
+                        MessageBox.Show(ex.Message, "提示DownLoad");
+                        return;
+                    }
+                    finally
+                    {
+                        response.Close();
+                    }
                     window.Dispatcher.Invoke(downloadCompleted, new object[] {
                         filePath,
                         gamePath,
@@ -600,6 +639,10 @@ namespace VelleLio
             }
             catch (WebException ex)
             {
+                if (ex.Response != null)
+                {
+                    ex.Response.Close();
+                }
                 retString = ex.Message;
             }
             return retString;
@@ -714,7 +757,7 @@ namespace VelleLio
                 if (regtime > 0)
                 {
                     int days1 = instance.GetOpenDay(modID);
-                    int days = (int)Math.Round(regtime / (60 * 60 * 24) * 1.0f);
+                    int days = (int)Math.Round(regtime * 1.0f / (60 * 60 * 24));
                     if (days1 == -1)
                     {
                         return false;

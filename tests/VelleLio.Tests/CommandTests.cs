@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -68,6 +70,44 @@ namespace VelleLio.Tests
             list = new SrvList { refer = "1", serverData = new List<SrvInfo>() };
             Command.GetRecommentServer(list, out recommendId, out recommended);
             Assert.Equal("1", recommendId);
+
+            // Every recommended server is in the list, whichever one is picked.
+            list = new SrvList { referArr = new List<string> { "1", "2", "3" }, serverData = new List<SrvInfo>() };
+            for (int i = 0; i < 10; i++)
+            {
+                Command.GetRecommentServer(list, out recommendId, out recommended);
+                Assert.Equal(3, recommended.Count);
+                Assert.Contains(recommendId, list.referArr);
+            }
+        }
+
+        [Fact]
+        public void ServerListRequestCallsBackWithTheAnswerOrTheError()
+        {
+            using (LoopbackServer server = new LoopbackServer())
+            {
+                ServerController sc = SelectGame(new ModelData { id = "mod_a", srvlist = server.Url + "srv_%s.txt" });
+                server.Answer("/srv_3201.txt", "list");
+                string answer = null;
+                WebException error = null;
+                ManualResetEvent done = new ManualResetEvent(false);
+                Command.AsyRequetCallback callback = (obj, text, status, ex) =>
+                {
+                    answer = status + " " + text;
+                    error = ex;
+                    done.Set();
+                };
+
+                Command.HttpAsyncRequest(sc.GetServerListURL("mod_a"), "GET", callback);
+                Assert.True(done.WaitOne(5000));
+                Assert.Equal("200 list", answer);
+
+                done.Reset();
+                Command.HttpAsyncRequest(sc.GetServerListURL("mod_none"), "GET", callback);
+                Assert.True(done.WaitOne(5000));
+                Assert.Equal("0 ", answer);
+                Assert.NotNull(error);
+            }
         }
 
         [Fact]
