@@ -1745,7 +1745,7 @@ namespace VelleLio
     private void RegisterSuccess()
     {
       this._xmlRoot.SetAttribute("account", this._SDKController._account);
-      this._xmlRoot.SetAttribute("password", this._SDKController._password);
+      this._xmlRoot.SetAttribute("password", Utils.ProtectPassword(this._SDKController._password));
       this.LoginBack();
     }
 
@@ -1979,7 +1979,7 @@ namespace VelleLio
     private void LoginSuccess()
     {
       this._xmlRoot.SetAttribute("account", this._SDKController._account);
-      this._xmlRoot.SetAttribute("password", this._SDKController._password);
+      this._xmlRoot.SetAttribute("password", Utils.ProtectPassword(this._SDKController._password));
       this.LoginBack();
     }
 
@@ -2089,7 +2089,7 @@ namespace VelleLio
           if (hasPlaceAccount)
           {
             this._xmlRoot.SetAttribute("account", this._SDKController._account);
-            this._xmlRoot.SetAttribute("password", this._SDKController._password);
+            this._xmlRoot.SetAttribute("password", Utils.ProtectPassword(this._SDKController._password));
             this.RefreshAccount();
             this.StartGame(false);
           }
@@ -2112,7 +2112,7 @@ namespace VelleLio
       if (hasSavedAccount)
       {
         this.AccountBox.Text = this._xmlRoot.GetAttribute("account");
-        this.PasswordBox.Password = this._xmlRoot.GetAttribute("password");
+        this.PasswordBox.Password = Utils.UnprotectPassword(this._xmlRoot.GetAttribute("password"));
       }
       bool hasToken = this._SDKController.CheckToken();
       this.AccountGrid.Visibility = (hasToken ? Visibility.Hidden : Visibility.Visible);

@@ -803,7 +803,7 @@ namespace VelleLio
                 StreamWriter m_streamWriter = new StreamWriter(fs);
 
                 m_streamWriter.WriteLine("账号 " + account);
-                m_streamWriter.WriteLine("密码 " + password);
+                m_streamWriter.WriteLine("密码 " + ProtectPassword(password));
 
 
                 m_streamWriter.Close();
@@ -811,6 +811,29 @@ namespace VelleLio
             }
             catch (Exception)
             {
+            }
+        }
+
+        /// <summary> 用当前 Windows 用户的数据保护(DPAPI)加密密码，返回 Base64 </summary>
+        public static string ProtectPassword(string password)
+        {
+            if (password == null || password.Length < 1)
+            {
+                return password;
+            }
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary> 还原 ProtectPassword 的结果；以前以明文保存的密码原样返回 </summary>
+        public static string UnprotectPassword(string text)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(text), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return text;
             }
         }
 

@@ -30,6 +30,28 @@ namespace VelleLio.Tests
         }
 
         [Fact]
+        public void AccountFileOnTheDesktopHoldsNoPlainPassword()
+        {
+            string path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), "VelleLio.Tests.txt");
+            int sdkId = Define.SDK_ID;
+            Define.SDK_ID = 0;
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+                Utils.SaveAccount("VelleLio.Tests.txt", "acc1", "pw123456");
+                string[] lines = File.ReadAllLines(path);
+                Assert.Equal("账号 acc1", lines[0]);
+                Assert.DoesNotContain("pw123456", lines[1]);
+                Assert.Equal("pw123456", Utils.UnprotectPassword(lines[1].Substring(3)));
+            }
+            finally
+            {
+                Define.SDK_ID = sdkId;
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void InstallParamsComeFromTheCommandLineElseTheInstallerName()
         {
             Assert.Equal(new[] { "12", "34" }, Utils.GetInstallParams("VelleLio_56_78.exe", "\"C:\\games\\setup.exe\" 12_34", 2));
