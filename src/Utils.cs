@@ -489,6 +489,7 @@ namespace VelleLio
             using (ZipInputStream inputStream = new ZipInputStream(File.OpenRead(zipFileName)))
             {
                 ZipEntry entry;
+                double processsSize = 0;
                 while ((entry = inputStream.GetNextEntry()) != null)
                 {
                     string fullPath = Path.GetFullPath(Path.Combine(targetDirectory, entry.Name));
@@ -510,7 +511,6 @@ namespace VelleLio
                         }
                         ICSharpCode.SharpZipLib.Zip.ZipFile zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(zipFileName);
                         long fileSize = 0;
-                        double processsSize = 0;
                         foreach (ZipEntry zipEntry in zipFile)
                         {
                             if (zipEntry.IsFile)
@@ -663,11 +663,13 @@ namespace VelleLio
             {
                 try
                 {
-                    TcpClient c = new TcpClient();
-                    c.Connect("www.baidu.com", 80);
-                    string ip = ((IPEndPoint)c.Client.LocalEndPoint).Address.ToString();
-                    c.Close();
-                    return ip;
+                    using (TcpClient c = new TcpClient())
+                    {
+                        c.Connect("www.baidu.com", 80);
+                        string ip = ((IPEndPoint)c.Client.LocalEndPoint).Address.ToString();
+                        c.Close();
+                        return ip;
+                    }
                 }
                 catch (Exception)
                 {
@@ -693,12 +695,12 @@ namespace VelleLio
                 p.Start();                  //启动程序
                 using (StreamReader sOut = new StreamReader(p.StandardOutput.BaseStream, Encoding.Default))
                 {
+                    string strRst = sOut.ReadToEnd();
                     System.Threading.Thread.Sleep(100);
                     if (!p.HasExited)
                     {
                         p.Kill();
                     }
-                    string strRst = sOut.ReadToEnd();
                     sOut.Close();
                     if (recordLog)
                         Trace.WriteLine(strRst);
@@ -953,13 +955,13 @@ namespace VelleLio
                 {
                     if (item.IndexOf("=") >= 0)
                     {
-                        string[] paramArr = item.Split('=');
+                        string[] paramArr = item.Split(new char[] { '=' }, 2);
                         if (paramArr != null && paramArr.Length > 0)
                         {
                             var key = paramArr[0];
                             if (key != null && key.Length > 0 && paramArr[1] != null)
                             {
-                                jObj.Add(key, paramArr[1]);
+                                jObj[key] = paramArr[1];
                             }
                         }
                     }
