@@ -21,8 +21,8 @@ namespace VelleLio
         private string tokenUrl = "https://www.portal.example/api/web/passport.php";
         private string secret_key = "YOUR_SECRET_KEY";
         public string game_id = "YOUR_GAME_ID";
-        private string qqUrl = "http://www.portal.example/api/qqlogin/cp_index.php";
-        private string wxUrl = "http://www.portal.example/api/wxlogin/cp_index.php";
+        private string qqUrl = "https://www.portal.example/api/qqlogin/cp_index.php";
+        private string wxUrl = "https://www.portal.example/api/wxlogin/cp_index.php";
         private string forgetUrl = "http://www.portal.example/help.php?act=getpwd";
         private string place_accountUrl = "https://www.portal.example/api/web/ad_reg_info.php";
         private string reportUrl = "http://msdk.portal.example/web/installLog.php";
@@ -67,6 +67,7 @@ namespace VelleLio
             if (error.Length > 0)
             {
                 MessageBox.Show(error, "提示");
+                return false;
             }
             Dictionary<string, string> paramsDic = new Dictionary<string, string>();
             paramsDic.Add("do", "reg");
@@ -210,8 +211,9 @@ namespace VelleLio
                     MessageBox.Show(resText, "提示");
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message, "提示");
             }
             return false;
         }
@@ -282,7 +284,7 @@ namespace VelleLio
                 {
                     if (key.IndexOf("=") >= 0)
                     {
-                        string[] kvs = key.Split('=');
+                        string[] kvs = key.Split(new char[] { '=' }, 2);
                         if (kvs[0] == "code")
                         {
                             code = kvs[1];
@@ -375,6 +377,7 @@ namespace VelleLio
             if (error.Length > 0)
             {
                 MessageBox.Show(error, "提示");
+                return false;
             }
             Dictionary<string, string> paramsDic = new Dictionary<string, string>();
             paramsDic.Add("do", "login");
@@ -522,8 +525,9 @@ namespace VelleLio
                     MessageBox.Show(resText, "提示");
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message, "提示");
             }
             return false;
         }
