@@ -83,6 +83,7 @@ namespace VelleLio
             _tipsTimer.Interval = 5000;
             _tipsTimer.Enabled = true;
             _tipsTimer.Start();
+            Closed += delegate { _tipsTimer.Dispose(); };
 
             InitProgress();
             RefreshTips();
@@ -116,7 +117,7 @@ namespace VelleLio
             // When Maximum is not above Minimum, the percentage stays 0 and every cell is hidden.
             if (_maximum - _minimum > 0)
             {
-                value = Math.Ceiling((_value) / (_maximum - _minimum) * 100);
+                value = Math.Ceiling((_value - _minimum) / (_maximum - _minimum) * 100);
             }
 
             // Each cell covers 100/70 ≈ 1.43 percent. At Value 50 of 0–100, cells 1..35 have
