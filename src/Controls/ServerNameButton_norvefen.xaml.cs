@@ -95,7 +95,7 @@ namespace VelleLio.Controls
 
             SetServerName(srvName);
             
-            // Images are cleared first; RefreshState then sets the role icon again.
+            // Images are cleared first; RefreshState then sets the state and role icons again.
             SetRoleStateImage(false);
             
             SetServerStateImage(false);
@@ -125,6 +125,7 @@ namespace VelleLio.Controls
 
             this.StateImage.Source = new BitmapImage(
                 new Uri(string.Format("pack://application:,,,/Resources/res_norvefen/{0}", imagePath)));
+            SetServerStateImage(true);
 
             // local role
             bool has_role = _serverInstance.ServerHaveRealRole(info.srvid);
@@ -155,7 +156,7 @@ namespace VelleLio.Controls
         /// <param name="state">true设置服务器image显示</param>
         public void SetServerStateImage(bool state)
         {
-            RoleImage.Visibility = state ? Visibility.Visible : Visibility.Hidden;
+            StateImage.Visibility = state ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>
