@@ -372,8 +372,9 @@ namespace VelleLio
             this.RefreshGame();
           });
         }
-        catch
+        catch (Exception ex)
         {
+          MessageBox.Show(ex.Message, "提示ModListError");
         }
         return;
       }
@@ -1073,16 +1074,17 @@ namespace VelleLio
             this._curSrvInfo.port,
             this._curSrvInfo.srvid
           };
+          bool started = false;
           try
           {
-            Command.StartProcess(gameStartPath, array);
+            started = Command.StartProcess(gameStartPath, array);
           }
           catch (Exception)
           {
           }
           try
           {
-            bool firstInstall2 = this._firstInstall;
+            bool firstInstall2 = this._firstInstall && started;
             if (firstInstall2)
             {
               this._SDKController.ReportData(5);
@@ -1103,6 +1105,10 @@ namespace VelleLio
             catch (Exception)
             {
             }
+          }
+          if (!started)
+          {
+            return;
           }
           try
           {
@@ -1285,7 +1291,7 @@ namespace VelleLio
       }
       else
       {
-        GroupData groupData = this._groupList[this._serverPageIndex];
+        GroupData groupData = (this._serverPageIndex < this._groupList.Count) ? this._groupList[this._serverPageIndex] : null;
         bool noGroup = groupData == null;
         if (!noGroup)
         {
@@ -1844,6 +1850,7 @@ namespace VelleLio
     {
       this._userClickTimes++;
       this._dispatcherTimer.Stop();
+      this._dispatcherTimer.Tick -= this.dispatcherTimer_Tick;
       this._dispatcherTimer.Tick += this.dispatcherTimer_Tick;
       this._dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
       this._dispatcherTimer.Start();
