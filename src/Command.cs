@@ -123,6 +123,10 @@ namespace VelleLio
                 }
                 ex = ex2;
             }
+            catch (IOException ex3)
+            {
+                ex = new WebException(ex3.Message, ex3);
+            }
             asyResultTag.callback(asyResultTag.obj, text, num, ex);
         }
 
