@@ -73,7 +73,7 @@ namespace VelleLio
                 if (reqMethod.ToUpper() == "POST")
                 {
                     byte[] bytes = Encoding.UTF8.GetBytes(postData);
-                    httpWebRequest.ContentLength = (long)bytes.Length;
+                    httpWebRequest.ContentLength = bytes.Length;
                     stream = httpWebRequest.GetRequestStream();
                     stream.Write(bytes, 0, bytes.Length);
                 }
@@ -99,52 +99,51 @@ namespace VelleLio
 
         private static void HttpCallback(IAsyncResult asynchronousResult)
         {
-            int num = 0;
-            string text = "";
+            int statusCode = 0;
+            string respStr = "";
             AsyResultTag asyResultTag = new AsyResultTag();
-            WebException ex = null;
+            WebException webEx = null;
             try
             {
-                asyResultTag = (asynchronousResult.AsyncState as AsyResultTag);
+                asyResultTag = asynchronousResult.AsyncState as AsyResultTag;
                 HttpWebResponse httpWebResponse = asyResultTag.req.EndGetResponse(asynchronousResult) as HttpWebResponse;
                 Stream responseStream = httpWebResponse.GetResponseStream();
                 StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
-                text = streamReader.ReadToEnd();
+                respStr = streamReader.ReadToEnd();
                 streamReader.Close();
                 responseStream.Close();
-                num = (int)httpWebResponse.StatusCode;
+                statusCode = (int)httpWebResponse.StatusCode;
             }
-            catch (WebException ex2)
+            catch (WebException ex)
             {
-                if (ex2.Response != null)
+                if (ex.Response != null)
                 {
-                    num = (int)((HttpWebResponse)ex2.Response).StatusCode;
-                    ex2.Response.Close();
+                    statusCode = (int)((HttpWebResponse)ex.Response).StatusCode;
+                    ex.Response.Close();
                 }
-                ex = ex2;
+                webEx = ex;
             }
-            catch (IOException ex3)
+            catch (IOException ex)
             {
-                ex = new WebException(ex3.Message, ex3);
+                webEx = new WebException(ex.Message, ex);
             }
-            asyResultTag.callback(asyResultTag.obj, text, num, ex);
+            asyResultTag.callback(asyResultTag.obj, respStr, statusCode, webEx);
         }
 
         public static bool StartProcess(string filename, string[] args)
         {
             try
             {
-                string text = "";
-                foreach (string str in args)
+                string arguments = "";
+                foreach (string arg in args)
                 {
-                    text = text + str + " ";
+                    arguments = arguments + arg + " ";
                 }
-                text = text.Trim();
-                ProcessStartInfo processStartInfo = new ProcessStartInfo(filename, text);
+                arguments = arguments.Trim();
+                ProcessStartInfo processStartInfo = new ProcessStartInfo(filename, arguments);
                 Process process = new Process();
                 process.StartInfo = processStartInfo;
-                string text2 = filename.Substring(0, filename.LastIndexOf("\\"));
-                processStartInfo.WorkingDirectory = text2;
+                processStartInfo.WorkingDirectory = filename.Substring(0, filename.LastIndexOf("\\"));
                 processStartInfo.UseShellExecute = false;
                 process.Start();
                 return true;
@@ -162,19 +161,19 @@ namespace VelleLio
             recommentlist = new JObject();
             if (srvlist.referArr != null && srvlist.referArr.Count > 0)
             {
-                int num = new Random(Utils.GetNewSeed()).Next(0, srvlist.referArr.Count);
+                int randomIndex = new Random(Utils.GetNewSeed()).Next(0, srvlist.referArr.Count);
                 for (int i = 0; i < srvlist.referArr.Count; i++)
                 {
-                    string text = srvlist.referArr[i];
-                    recommentlist[text] = true;
-                    if (i == num)
+                    string serverId = srvlist.referArr[i];
+                    recommentlist[serverId] = true;
+                    if (i == randomIndex)
                     {
-                        recommentId = text;
+                        recommentId = serverId;
                     }
                 }
                 return;
             }
-            if (srvlist.refer != null && srvlist.refer.Count<char>() > 0)
+            if (srvlist.refer != null && srvlist.refer.Length > 0)
             {
                 recommentId = srvlist.refer;
             }
@@ -229,11 +228,11 @@ namespace VelleLio
         
         public static List<GroupData> GetGroupData(List<SrvInfo> _showSrvList, SrvList _srvList, int _serverShowCount)
         {
-            List<GroupData> list = new List<GroupData>();
-            List<SrvInfo> list2 = new List<SrvInfo>();
+            List<GroupData> groupList = new List<GroupData>();
+            List<SrvInfo> untaggedList = new List<SrvInfo>();
             if (_showSrvList == null)
             {
-                return list;
+                return groupList;
             }
             if (_srvList.serverGroup != null && _srvList.serverGroup.Count > 0)
             {
@@ -243,7 +242,7 @@ namespace VelleLio
                     groupData.name = srvGroup.name;
                     groupData.serverList = new List<SrvInfo>();
                     groupData.tag = srvGroup.tag;
-                    list.Add(groupData);
+                    groupList.Add(groupData);
                 }
             }
             for (int i = 0; i < _showSrvList.Count; i++)
@@ -254,62 +253,57 @@ namespace VelleLio
                     string tag = srvInfo.tag;
                     if (tag != null && tag.Length > 0)
                     {
-                        using (List<GroupData>.Enumerator enumerator2 = list.GetEnumerator())
+                        foreach (GroupData groupData in groupList)
                         {
-                            while (enumerator2.MoveNext())
+                            if (groupData.tag == tag)
                             {
-                                GroupData groupData2 = enumerator2.Current;
-                                if (groupData2.tag == tag)
-                                {
-                                    groupData2.serverList.Add(srvInfo);
-                                    break;
-                                }
+                                groupData.serverList.Add(srvInfo);
+                                break;
                             }
-                            continue;
                         }
+                        continue;
                     }
-                    list2.Add(srvInfo);
+                    untaggedList.Add(srvInfo);
                 }
             }
-            int num = 1;
-            int count = list.Count;
-            int v = (int)Math.Ceiling(list2.Count * 1.0f / _serverShowCount);
-            num = Math.Max(num, count + v) - count;
-            if (num > 0)
+            int count = groupList.Count;
+            int pageCount = (int)Math.Ceiling(untaggedList.Count * 1.0f / _serverShowCount);
+            int newGroupCount = Math.Max(1, count + pageCount) - count;
+            if (newGroupCount > 0)
             {
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < newGroupCount; j++)
                 {
-                    GroupData groupData3 = new GroupData();
-                    groupData3.name = string.Format("{0}-{1}", j * _serverShowCount + 1, j * _serverShowCount + _serverShowCount);
-                    groupData3.serverList = new List<SrvInfo>();
-                    list.Add(groupData3);
+                    GroupData groupData = new GroupData();
+                    groupData.name = string.Format("{0}-{1}", j * _serverShowCount + 1, j * _serverShowCount + _serverShowCount);
+                    groupData.serverList = new List<SrvInfo>();
+                    groupList.Add(groupData);
                 }
             }
-            if (list2.Count > 0)
+            if (untaggedList.Count > 0)
             {
-                for (int k = 0; k < list2.Count; k++)
+                for (int k = 0; k < untaggedList.Count; k++)
                 {
                     int index = count - 1 + (int)Math.Ceiling((k + 1) * 1f / _serverShowCount);
-                    GroupData groupData4 = list[index];
-                    if (groupData4 != null)
+                    GroupData groupData = groupList[index];
+                    if (groupData != null)
                     {
-                        groupData4.serverList.Add(list2[k]);
+                        groupData.serverList.Add(untaggedList[k]);
                     }
                 }
             }
-            return list;
+            return groupList;
         }
 
         public static ImageList RequestImage(string url)
         {
-            bool text;
-            string text2;
-            Command.HttpRequest(url, out text, out text2);
-            if (text)
+            bool state;
+            string retString;
+            Command.HttpRequest(url, out state, out retString);
+            if (state)
             {
                 try
                 {
-                    return JsonConvert.DeserializeObject<ImageList>(text2);
+                    return JsonConvert.DeserializeObject<ImageList>(retString);
                 }
                 catch
                 {
@@ -320,14 +314,14 @@ namespace VelleLio
 
         public static NoticeList RequestNotice(string url)
         {
-            bool text;
-            string text2;
-            Command.HttpRequest(url, out text, out text2);
-            if (text)
+            bool state;
+            string retString;
+            Command.HttpRequest(url, out state, out retString);
+            if (state)
             {
                 try
                 {
-                    return JsonConvert.DeserializeObject<NoticeList>(text2);
+                    return JsonConvert.DeserializeObject<NoticeList>(retString);
                 }
                 catch
                 {
@@ -338,12 +332,12 @@ namespace VelleLio
 
         public static string RequestSelfIP(string url)
         {
-            bool result;
-            string text;
-            Command.HttpRequest(url, out result, out text);
-            if (result)
+            bool state;
+            string retString;
+            Command.HttpRequest(url, out state, out retString);
+            if (state)
             {
-                return text;
+                return retString;
             }
             return "";
         }
@@ -364,13 +358,12 @@ namespace VelleLio
             string gameVersionPath = Utils.getGameVersionPath(gameId);
             if (!File.Exists(gameVersionPath))
             {
-                FileStream fileStream = null;
                 string directoryName = Path.GetDirectoryName(gameVersionPath);
                 if (!Directory.Exists(directoryName))
                 {
                     Directory.CreateDirectory(directoryName);
                 }
-                fileStream = new FileStream(gameVersionPath, FileMode.Create, FileAccess.ReadWrite);
+                FileStream fileStream = new FileStream(gameVersionPath, FileMode.Create, FileAccess.ReadWrite);
                 fileStream.Close();
             }
             File.WriteAllText(gameVersionPath, JsonConvert.SerializeObject(GetServerInstance()._gameVersion));
@@ -394,12 +387,12 @@ namespace VelleLio
                     {
                         Stream responseStream = webResponse.GetResponseStream();
                         stream = new FileStream(path, FileMode.Create);
-                        byte[] array = new byte[1024];
-                        int num2 = responseStream.Read(array, 0, array.Length);
-                        while (num2 > 0)
+                        byte[] buffer = new byte[1024];
+                        int count = responseStream.Read(buffer, 0, buffer.Length);
+                        while (count > 0)
                         {
-                            stream.Write(array, 0, num2);
-                            num2 = responseStream.Read(array, 0, array.Length);
+                            stream.Write(buffer, 0, count);
+                            count = responseStream.Read(buffer, 0, buffer.Length);
                         }
                         responseStream.Close();
                         stream.Close();
@@ -473,17 +466,17 @@ namespace VelleLio
                     {
                         Stream responseStream = response.GetResponseStream();
                         stream = new FileStream(filePath, FileMode.Create);
-                        byte[] array = new byte[1024];
-                        long arg = 0L;
-                        int num = responseStream.Read(array, 0, array.Length);
-                        while (num > 0)
+                        byte[] buffer = new byte[1024];
+                        long received = 0;
+                        int count = responseStream.Read(buffer, 0, buffer.Length);
+                        while (count > 0)
                         {
-                            stream.Write(array, 0, num);
-                            arg += (long)num;
+                            stream.Write(buffer, 0, count);
+                            received += count;
                             window.Dispatcher.Invoke(downloadUpdate, new object[] {
-                                arg
+                                received
                             });
-                            num = responseStream.Read(array, 0, array.Length);
+                            count = responseStream.Read(buffer, 0, buffer.Length);
                         }
                         responseStream.Close();
                         stream.Close();
@@ -518,21 +511,20 @@ namespace VelleLio
         {
             Console.WriteLine("下载完成 正在解压");
             ThreadPool.QueueUserWorkItem(delegate (object obj) {
-                string text = filePath.Replace(".tmp", "");
-                if (File.Exists(text))
+                string zipPath = filePath.Replace(".tmp", "");
+                if (File.Exists(zipPath))
                 {
-                    File.Delete(text);
+                    File.Delete(zipPath);
                 }
                 var st = new FileInfo(filePath);
-                st.MoveTo(text);
-                string directoryName = gamePath;
-                new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(text, directoryName, "");
+                st.MoveTo(zipPath);
+                new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(zipPath, gamePath, "");
                 window.Dispatcher.Invoke(uzipSuccess, new object[]
                 {
                     gameId
                 });
                 Console.WriteLine("解压完成");
-                File.Delete(text);
+                File.Delete(zipPath);
             }, null);
         }
 
@@ -540,14 +532,14 @@ namespace VelleLio
         {
             SDKController instance = GetSDKController();
             string bgUrl = instance.GetBgUrl();
-            bool flag;
-            string s;
-            Command.HttpRequest(bgUrl, out flag, out s);
-            if (flag)
+            bool state;
+            string retString;
+            Command.HttpRequest(bgUrl, out state, out retString);
+            if (state)
             {
                 try
                 {
-                    LauncherBgList launcherBgList = JsonConvert.DeserializeObject<LauncherBgList>(s);
+                    LauncherBgList launcherBgList = JsonConvert.DeserializeObject<LauncherBgList>(retString);
                     string bgVersion = instance.GetBgVersion();
                     for (int i = 0; i < launcherBgList.bg.Count; i++)
                     {
@@ -568,7 +560,7 @@ namespace VelleLio
         public static void RequestRoleInfo(string url)
         {
             ServerController instance = ServerController.Instance;
-            SDKController instance2 = SDKController.Instance;
+            SDKController sdkController = SDKController.Instance;
             instance._realRoleServerList = null;
             try
             {
@@ -579,7 +571,7 @@ namespace VelleLio
                     return;
                 }
                 string client = modelDataByGame.operid;
-                string text = Utils.BuildQuery(new Dictionary<string, string>
+                string query = Utils.BuildQuery(new Dictionary<string, string>
                 {
                     {
                         "platform",
@@ -591,20 +583,20 @@ namespace VelleLio
                     },
                     {
                         "loginname",
-                        instance2._uid
+                        sdkController._uid
                     },
                     {
                         "type",
                         "query"
                     }
                 });
-                byte[] bytes = Encoding.UTF8.GetBytes(text);
-                bool flag;
-                string s;
-                Command.HttpPost(url, bytes, out flag, out s);
-                if (flag)
+                byte[] bytes = Encoding.UTF8.GetBytes(query);
+                bool state;
+                string retString;
+                Command.HttpPost(url, bytes, out state, out retString);
+                if (state)
                 {
-                    JArray httpJson = Utils.GetHttpJson(s);
+                    JArray httpJson = Utils.GetHttpJson(retString);
                     instance._realRoleServerList = httpJson;
                 }
             }
@@ -681,10 +673,10 @@ namespace VelleLio
             try
             {
                 string gameFilePath = Utils.getGameFilePath(gameId);
-                string text = gameFilePath + "mod_launcher\\stab\\fonts\\font.ttf";
-                if (File.Exists(text))
+                string fontPath = gameFilePath + "mod_launcher\\stab\\fonts\\font.ttf";
+                if (File.Exists(fontPath))
                 {
-                    FileInfo fileInfo = new FileInfo(text);
+                    FileInfo fileInfo = new FileInfo(fontPath);
                     string destFileName = gameFilePath + "mod_launcher\\stab\\fonts\\" + Utils.GetTimestamp();
                     fileInfo.MoveTo(destFileName);
                 }
@@ -731,9 +723,9 @@ namespace VelleLio
                         if (state)
                         {
                             JArray httpJson = Utils.GetHttpJson(retString);
-                            if (((object)httpJson[0]["status"]).ToString() == "0")
+                            if (httpJson[0]["status"].ToString() == "0")
                             {
-                                int regtime = int.Parse(JObject.Parse(((object)httpJson[0]["data"]).ToString())["reg_time"].ToString());
+                                int regtime = int.Parse(JObject.Parse(httpJson[0]["data"].ToString())["reg_time"].ToString());
                                 instance.SaveRegTime(regtime);
                             }
                         }
@@ -748,7 +740,6 @@ namespace VelleLio
         public static bool checkModuleVisible(string modID)
         {
             ServerController instance = GetServerInstance();
-            SDKController sdkController = GetSDKController();
 
             int regtime = instance._reg_time;
             string refID = instance.GetReferModuleID();
@@ -760,17 +751,17 @@ namespace VelleLio
                 }
                 if (regtime > 0)
                 {
-                    int days1 = instance.GetOpenDay(modID);
+                    int openDay = instance.GetOpenDay(modID);
                     int days = (int)Math.Round(regtime * 1.0f / (60 * 60 * 24));
-                    if (days1 == -1)
+                    if (openDay == -1)
                     {
                         return false;
                     }
-                    else if (days1 == 0)
+                    else if (openDay == 0)
                     {
                         return true;
                     }
-                    else if (days >= days1)
+                    else if (days >= openDay)
                     {
                         return true;
                     }
