@@ -319,9 +319,9 @@ namespace VelleLio
                 if (returnData)
                 {
                     JArray httpJson = Utils.GetHttpJson(returnMsg);
-                    if (((Object)httpJson[0]["status"]).ToString() == "0")
+                    if (httpJson[0]["status"].ToString() == "0")
                     {
-                        JObject infoData = JObject.Parse(((Object)httpJson[0]["data"]).ToString());
+                        JObject infoData = JObject.Parse(httpJson[0]["data"].ToString());
 
                         _account = account;
                         _password = password;
@@ -338,7 +338,7 @@ namespace VelleLio
                     }
                     else
                     {
-                        MessageBox.Show(string.Format("错误 {0}", ((Object)httpJson[0]["msg"]).ToString()), "提示");
+                        MessageBox.Show(string.Format("错误 {0}", httpJson[0]["msg"].ToString()), "提示");
                         return false;
                     }
                 }
@@ -416,9 +416,9 @@ namespace VelleLio
                 if (returnData)
                 {
                     JArray httpJson = Utils.GetHttpJson(returnMsg);
-                    if (((Object)httpJson[0]["status"]).ToString() == "0")
+                    if (httpJson[0]["status"].ToString() == "0")
                     {
-                        JObject infoData = JObject.Parse(((Object)httpJson[0]["data"]).ToString());
+                        JObject infoData = JObject.Parse(httpJson[0]["data"].ToString());
 
                         _account = account;
                         _password = password;
@@ -438,7 +438,7 @@ namespace VelleLio
                     }
                     else
                     {
-                        MessageBox.Show(string.Format("错误 {0}", ((Object)httpJson[0]["msg"]).ToString()), "提示");
+                        MessageBox.Show(string.Format("错误 {0}", httpJson[0]["msg"].ToString()), "提示");
                         return false;
                     }
                 }
@@ -502,9 +502,9 @@ namespace VelleLio
                 if (returnData)
                 {
                     JArray httpJson = Utils.GetHttpJson(returnMsg);
-                    if (((Object)httpJson[0]["status"]).ToString() == "0")
+                    if (httpJson[0]["status"].ToString() == "0")
                     {
-                        JObject infoData = JObject.Parse(((Object)httpJson[0]["data"]).ToString());
+                        JObject infoData = JObject.Parse(httpJson[0]["data"].ToString());
 
                         _fcm = infoData.Value<string>("fcm");
  
@@ -512,7 +512,7 @@ namespace VelleLio
                     }
                     else
                     {
-                        MessageBox.Show(string.Format("错误 {0}", ((Object)httpJson[0]["msg"]).ToString()), "提示");
+                        MessageBox.Show(string.Format("错误 {0}", httpJson[0]["msg"].ToString()), "提示");
                         return false;
                     }
                 }
@@ -668,9 +668,9 @@ namespace VelleLio
                 if (returnData)
                 {
                     JArray httpJson = Utils.GetHttpJson(returnMsg);
-                    if (((Object)httpJson[0]["status"]).ToString() == "0")
+                    if (httpJson[0]["status"].ToString() == "0")
                     {
-                        JObject infoData = JObject.Parse(((Object)httpJson[0]["data"]).ToString());
+                        JObject infoData = JObject.Parse(httpJson[0]["data"].ToString());
 
                         _account = infoData.Value<string>("username");
                         _password = infoData.Value<string>("password");
