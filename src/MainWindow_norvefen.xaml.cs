@@ -482,7 +482,7 @@ namespace VelleLio
         this._clientMax = (this.CheckWhiteList() ? 100 : 3);
         if (this._firstInstall && !this._isReport)
         {
-          this._SDKController.ReportData(1);
+          this._SDKController.ReportData((int)REPORT_TYPE.Launcher);
           this._isReport = true;
         }
         bool newPlayer = this._firstInstall && !this._serverInstance.IsRealHaveRole();
@@ -817,7 +817,7 @@ namespace VelleLio
       this._progresTimer.Stop();
       if (this._firstInstall)
       {
-        this._SDKController.ReportData(2);
+        this._SDKController.ReportData((int)REPORT_TYPE.Download);
       }
     }
 
@@ -1087,7 +1087,7 @@ namespace VelleLio
             bool firstInstall2 = this._firstInstall && started;
             if (firstInstall2)
             {
-              this._SDKController.ReportData(5);
+              this._SDKController.ReportData((int)REPORT_TYPE.StartGame);
             }
           }
           catch (Exception)

@@ -104,7 +104,7 @@ namespace VelleLio
             if (_SDKController.RequestRegist(re))
             {
                 // 注册登录成功上报
-                _SDKController.ReportData(3);
+                _SDKController.ReportData((int)REPORT_TYPE.Regist);
                 // Hidden before the callback runs, and closed only after the callback returns.
                 Hide();
                 Dispatcher.Invoke(_registerDel);
@@ -245,7 +245,7 @@ namespace VelleLio
         private void ThirdLoginSuccess()
         {
             // 注册登录成功上报
-            _SDKController.ReportData(4);
+            _SDKController.ReportData((int)REPORT_TYPE.ThirdRegist);
 
             Dispatcher.Invoke(_registerDel);
             Close();

@@ -37,7 +37,7 @@ namespace VelleLio
         public string _fcm;
 
         private ServerController _serverInstance;
-        private int _sdkID = Define.SDK_ID == 0 ? 1 : Define.SDK_ID;
+        private int _sdkID = Define.SDK_ID == (int)SDK_ID_ENUM.test ? (int)SDK_ID_ENUM.norvefen : Define.SDK_ID;
 
         // 启动器背景图
         public string bgUrl = "http://www.launcher-bg.example/torvilix/wd_bg.json";
@@ -64,9 +64,9 @@ namespace VelleLio
         {
             _serverInstance = ServerController.Instance;
 
-            if (_sdkID == 0)
+            if (_sdkID == (int)SDK_ID_ENUM.test)
             {
-                _sdkID = 1;
+                _sdkID = (int)SDK_ID_ENUM.norvefen;
             }
         }
 
@@ -95,7 +95,7 @@ namespace VelleLio
 
         public void GetPhoneCode(string phone)
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 NorveFenSDK.Instance.GetPhoneCode(phone);
             }
@@ -103,7 +103,7 @@ namespace VelleLio
 
         public string GetQQLoginUrl()
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 return NorveFenSDK.Instance.GetQQLoginUrl();
             }
@@ -132,7 +132,7 @@ namespace VelleLio
 
         public string GetWXLoginUrl()
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 return NorveFenSDK.Instance.GetWXLoginUrl();
             }
@@ -156,7 +156,7 @@ namespace VelleLio
 
         public string GetForgetUrl()
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 return NorveFenSDK.Instance.GetForgetUrl();
             }
@@ -187,7 +187,7 @@ namespace VelleLio
 
         public void SDKReportData(string type)
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 NorveFenSDK.Instance.ReportData(type);
             }
@@ -210,7 +210,7 @@ namespace VelleLio
 
         public void GoAgreement()              // 协议
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 Utils.OpenUrl(NorveFenSDK.Instance.agreementUrl);
             }
@@ -226,7 +226,7 @@ namespace VelleLio
 
         public bool RequestQuickRegist(Window window, Delegate del)              // 一键注册
         {
-            return (_sdkID == 1 && NorveFenSDK.Instance.RequestQuickRegist(window, del));
+            return (_sdkID == (int)SDK_ID_ENUM.norvefen && NorveFenSDK.Instance.RequestQuickRegist(window, del));
         }
 
         public string GetGid()
@@ -531,12 +531,12 @@ namespace VelleLio
 
         public bool needPhone()     // 显示电话号码
         {
-            return (_sdkID == 1 && _serverInstance._needRealName);
+            return (_sdkID == (int)SDK_ID_ENUM.norvefen && _serverInstance._needRealName);
         }
 
         public string GetPhoneSessionId()
         {
-            if (_sdkID == 1)
+            if (_sdkID == (int)SDK_ID_ENUM.norvefen)
             {
                 return NorveFenSDK.Instance._phoneSessionid;
             }

@@ -785,7 +785,7 @@ namespace VelleLio
 
         public static void SaveAccount(string name, string account, string password)
         {
-            if (Define.SDK_ID != 0 && Define.SDK_ID != 1)
+            if (Define.SDK_ID != (int)SDK_ID_ENUM.test && Define.SDK_ID != (int)SDK_ID_ENUM.norvefen)
             {
                 return;
             }

@@ -62,7 +62,7 @@ namespace VelleLio.Tests
                 sc._selectServerId = "7";
                 server.Answer("/report", "");
 
-                SDKController.Instance.ReportData(5);
+                SDKController.Instance.ReportData((int)REPORT_TYPE.StartGame);
                 string body = server.Requests[0].Value;
                 Assert.StartsWith("type=5&platform=3201&mac=", body);
                 Assert.Contains("&serverid=7&", body);
