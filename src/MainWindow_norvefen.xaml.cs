@@ -686,14 +686,14 @@ namespace VelleLio
       {
         this.UpdateProgress.Value = 0.0;
       }
-      this.UpdateProgress.Maximum = (double)value;
+      this.UpdateProgress.Maximum = value;
     }
 
     public delegate void ProgressBarSetter(long value);
 
     public void SetProgressBar(long value)
     {
-      double progress = (double)(value * this._downloadPercent / 100L);
+      double progress = value * this._downloadPercent / 100;
       if (!this._firstInstall)
       {
         this.UpdateProgress.Value = progress;
@@ -719,15 +719,13 @@ namespace VelleLio
     public void HandleProgressTime(object myObject, EventArgs myEventArgs)
     {
       double quickValue = this.QuickProgress.Value;
-      bool restarted = quickValue <= 0.0;
-      if (restarted)
+      if (quickValue <= 0.0)
       {
         Random random = new Random();
         this._step = random.Next(1, 3);
       }
-      quickValue += (double)this._step;
-      bool overflow = quickValue > 100.0;
-      if (overflow)
+      quickValue += this._step;
+      if (quickValue > 100.0)
       {
         quickValue = 0.0;
       }
@@ -735,10 +733,9 @@ namespace VelleLio
       {
         this.QuickProgress.Value = quickValue;
       }
-      bool uZiping = this._uZiping;
-      if (uZiping)
+      if (this._uZiping)
       {
-        double increment = (100.0 - (double)this._downloadPercent) * 3.0 * (double)this._interval / (double)this._downloadTime;
+        double increment = (100.0 - this._downloadPercent) * 3.0 * this._interval / this._downloadTime;
         double newValue = Math.Min(this.UpdateProgress.Value + increment, 100.0);
         if (newValue <= 98.0 && !this._firstInstall)
         {
@@ -788,7 +785,7 @@ namespace VelleLio
       this.UpdateProgress.Maximum = 100.0;
       if (!this._firstInstall)
       {
-        this.UpdateProgress.Value = (double)this._downloadPercent;
+        this.UpdateProgress.Value = this._downloadPercent;
       }
       this._uZiping = true;
       Command.UnzipFile(filePath, gamePath, gameId, this, new UZipSuccessDelegeate(this.UZipSuccess));
@@ -799,8 +796,7 @@ namespace VelleLio
       this._uZiping = false;
       this._downloading = false;
       this.Show();
-      bool hasProgressWindow = this.progressWindow != null;
-      if (hasProgressWindow)
+      if (this.progressWindow != null)
       {
         try
         {
@@ -837,8 +833,7 @@ namespace VelleLio
     {
       Button button = sender as Button;
       string gameId = Convert.ToString(button.Tag);
-      bool sameGame = gameId == this._serverInstance._selectGame;
-      if (!sameGame)
+      if (gameId != this._serverInstance._selectGame)
       {
         this._serverInstance._selectGame = gameId;
         this.MainLayer.Visibility = Visibility.Hidden;
@@ -851,43 +846,37 @@ namespace VelleLio
     {
       string result = "";
       string gameName = this._serverInstance.GetGameName(this._serverInstance._selectGame);
-      bool noGame = this._serverInstance._selectGame.Length < 1;
-      if (noGame)
+      if (this._serverInstance._selectGame.Length < 1)
       {
         result = "请选择游戏";
       }
       else
       {
-        bool noServerId = this._serverInstance._selectServerId == null || this._serverInstance._selectServerId.Length < 1;
-        if (noServerId)
+        if (this._serverInstance._selectServerId == null || this._serverInstance._selectServerId.Length < 1)
         {
           result = "请选择服务器";
         }
         else
         {
-          bool tooManyClients = Process.GetProcessesByName(gameName).ToList().Count >= this._clientMax;
-          if (tooManyClients)
+          if (Process.GetProcessesByName(gameName).ToList().Count >= this._clientMax)
           {
             result = "最多只能运行3个游戏客户端";
           }
           else
           {
-            bool noServerInfo = this._curSrvInfo == null;
-            if (noServerInfo)
+            if (this._curSrvInfo == null)
             {
               result = "没有选择服务器";
             }
             else
             {
-              bool inMaintenance = this._curSrvInfo.state == "4" && !this._serverInstance._isWhiteIp;
-              if (inMaintenance)
+              if (this._curSrvInfo.state == "4" && !this._serverInstance._isWhiteIp)
               {
                 result = "服务器正在维护";
               }
               else
               {
-                bool notLoggedIn = !this._SDKController.CheckToken() && !this.CheckAccount(false);
-                if (notLoggedIn)
+                if (!this._SDKController.CheckToken() && !this.CheckAccount(false))
                 {
                   result = "请先登陆";
                 }
@@ -896,16 +885,13 @@ namespace VelleLio
           }
         }
       }
-      bool firstInstall = this._firstInstall;
-      if (!firstInstall)
+      if (!this._firstInstall)
       {
-        bool needGameUpdate = this._serverInstance.CheckGameUpdate(this._serverInstance._selectGame);
-        if (needGameUpdate)
+        if (this._serverInstance.CheckGameUpdate(this._serverInstance._selectGame))
         {
           result = "请先更新游戏";
         }
-        bool missingGame = !File.Exists(Utils.getGameStartPath(this._serverInstance._selectGame, gameName));
-        if (missingGame)
+        if (!File.Exists(Utils.getGameStartPath(this._serverInstance._selectGame, gameName)))
         {
           result = "请先下载游戏";
         }
@@ -918,8 +904,7 @@ namespace VelleLio
       string gameName = this._serverInstance.GetGameName(this._serverInstance._selectGame);
       string gameStartPath = Utils.getGameStartPath(this._serverInstance._selectGame, gameName);
       string errorText = this.CheckStartGame();
-      bool hasError = errorText.Length > 0;
-      if (hasError)
+      if (errorText.Length > 0)
       {
         if (shotTips)
         {
@@ -928,14 +913,11 @@ namespace VelleLio
       }
       else
       {
-        bool firstInstall = this._firstInstall;
-        if (firstInstall)
+        if (this._firstInstall)
         {
-          bool needFiles = this._needDownload || this._needUpdate;
-          if (needFiles)
+          if (this._needDownload || this._needUpdate)
           {
-            bool noProgressWindow = this.progressWindow == null;
-            if (noProgressWindow)
+            if (this.progressWindow == null)
             {
               this.progressWindow = new ProgressWindow_norvefen();
               this.progressWindow.Owner = this;
@@ -952,8 +934,7 @@ namespace VelleLio
             return;
           }
         }
-        bool needLogin = this.CheckAccount(false) && !this._SDKController.CheckToken();
-        if (needLogin)
+        if (this.CheckAccount(false) && !this._SDKController.CheckToken())
         {
           this.AccountLogin();
         }
@@ -1084,8 +1065,7 @@ namespace VelleLio
           }
           try
           {
-            bool firstInstall2 = this._firstInstall && started;
-            if (firstInstall2)
+            if (this._firstInstall && started)
             {
               this._SDKController.ReportData((int)REPORT_TYPE.StartGame);
             }
@@ -1094,8 +1074,7 @@ namespace VelleLio
           {
           }
           this.ShowPage();
-          bool hasProgressWindow = this.progressWindow != null;
-          if (hasProgressWindow)
+          if (this.progressWindow != null)
           {
             try
             {
@@ -1126,8 +1105,7 @@ namespace VelleLio
 
     private void DownloadOrStart()
     {
-      bool needDownload = this._needDownload;
-      if (needDownload)
+      if (this._needDownload)
       {
         string gameUrl = this._serverInstance.GetGameUrl(this._serverInstance._selectGame);
         string dstFilePath = Utils.getGamePath() + this._serverInstance._selectGame + ".zip.tmp";
@@ -1137,8 +1115,7 @@ namespace VelleLio
       }
       else
       {
-        bool needUpdate = this._needUpdate;
-        if (needUpdate)
+        if (this._needUpdate)
         {
           string updateUrl = this._serverInstance.GetUpdateUrl(this._serverInstance._selectGame);
           string updatePath = this._serverInstance.GetUpdatePath(this._serverInstance._selectGame);
@@ -1161,12 +1138,10 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         string gamePath = Utils.getGamePath();
-        bool missingDirectory = !Directory.Exists(gamePath);
-        if (missingDirectory)
+        if (!Directory.Exists(gamePath))
         {
           Directory.CreateDirectory(gamePath);
         }
@@ -1182,8 +1157,7 @@ namespace VelleLio
 
     private void Btn_SelectServer_Click(object sender, RoutedEventArgs e)
     {
-      bool isVisible = this.ServerListLayer.IsVisible;
-      if (!isVisible)
+      if (!this.ServerListLayer.IsVisible)
       {
         this.RefreshServer();
       }
@@ -1191,8 +1165,7 @@ namespace VelleLio
 
     private void Btn_Back_Click(object sender, RoutedEventArgs e)
     {
-      bool isVisible = this.PageLayer.IsVisible;
-      if (isVisible)
+      if (this.PageLayer.IsVisible)
       {
         this.RefreshServer();
       }
@@ -1218,8 +1191,7 @@ namespace VelleLio
       recentButton.SetMouseMoveClick(this.ServerIndexSelect_MouseMove);
       recentButton.SetSelect(this._serverPageIndex == this._haveRoleGroup);
       this.ServerIndexPanel.Children.Add(recentButton);
-      bool hasGroups = this._groupList.Count > 0;
-      if (hasGroups)
+      if (this._groupList.Count > 0)
       {
         for (int i = 0; i < this._groupList.Count; i++)
         {
@@ -1236,8 +1208,7 @@ namespace VelleLio
       }
       this.ShowServerList();
       this.ShowRecommendServer();
-      bool notStaying = this._stayTime < 0;
-      if (notStaying)
+      if (this._stayTime < 0)
       {
         this._stayTime = 0;
       }
@@ -1247,16 +1218,14 @@ namespace VelleLio
     private void ShowModuleChoose()
     {
       this.ModuleChooseGrid.Visibility = Visibility.Hidden;
-      bool noModels = this._serverInstance._modelList == null || this._serverInstance._modelList.modData == null;
-      if (!noModels)
+      if (this._serverInstance._modelList != null && this._serverInstance._modelList.modData != null)
       {
         this.ModuleChooseGrid.Children.Clear();
         int visibleCount = 0;
         for (int i = 0; i < this._serverInstance._modelList.modData.Count; i++)
         {
           ModelData modelData = this._serverInstance._modelList.modData[i];
-          bool hidden = !Command.checkModuleVisible(modelData.id);
-          if (!hidden)
+          if (Command.checkModuleVisible(modelData.id))
           {
             visibleCount++;
             ModuleChooseButton moduleChooseButton = new ModuleChooseButton(modelData);
@@ -1265,8 +1234,7 @@ namespace VelleLio
             moduleChooseButton.SetBtnClick(this.ModuleClick);
           }
         }
-        bool severalModules = visibleCount > 1;
-        if (severalModules)
+        if (visibleCount > 1)
         {
           this.ModuleChooseGrid.Visibility = Visibility.Visible;
         }
@@ -1284,22 +1252,19 @@ namespace VelleLio
     {
       this.ServerNamePanel.Children.Clear();
       this.ServerScroll.ScrollToTop();
-      bool roleGroup = this._serverPageIndex == this._haveRoleGroup;
-      if (roleGroup)
+      if (this._serverPageIndex == this._haveRoleGroup)
       {
         this.ShowHaveServer();
       }
       else
       {
         GroupData groupData = (this._serverPageIndex < this._groupList.Count) ? this._groupList[this._serverPageIndex] : null;
-        bool noGroup = groupData == null;
-        if (!noGroup)
+        if (groupData != null)
         {
           for (int i = groupData.serverList.Count - 1; i > -1; i--)
           {
             SrvInfo srvInfo = groupData.serverList[i];
-            bool hasServer = srvInfo != null;
-            if (hasServer)
+            if (srvInfo != null)
             {
               ServerNameButton_norvefen serverButton = new ServerNameButton_norvefen();
               serverButton.SetServerInfo(srvInfo);
@@ -1316,17 +1281,14 @@ namespace VelleLio
     {
       try
       {
-        bool noRoles = this._serverInstance._realRoleServerList == null || this._serverInstance._realRoleServerList.Count < 1;
-        if (!noRoles)
+        if (this._serverInstance._realRoleServerList != null && this._serverInstance._realRoleServerList.Count > 0)
         {
           foreach (KeyValuePair<string, JToken> keyValuePair in JObject.Parse(this._serverInstance._realRoleServerList[0].ToString()))
           {
-            bool noRole = keyValuePair.Value.ToString() == "0";
-            if (!noRole)
+            if (keyValuePair.Value.ToString() != "0")
             {
               SrvInfo srvInfoById = Command.GetSrvInfoById(keyValuePair.Key.ToString(), this._showSrvList);
-              bool hasServer = srvInfoById != null;
-              if (hasServer)
+              if (srvInfoById != null)
               {
                 ServerNameButton_norvefen serverButton = new ServerNameButton_norvefen();
                 serverButton.SetServerInfo(srvInfoById);
@@ -1376,18 +1338,15 @@ namespace VelleLio
       this.UpdateProgress.Value = 100.0;
       this.UpdateProgress.Minimum = 0.0;
       this.UpdateProgress.Maximum = 100.0;
-      bool firstInstall = this._firstInstall;
-      if (!firstInstall)
+      if (!this._firstInstall)
       {
-        bool needDownload = this._needDownload;
-        if (needDownload)
+        if (this._needDownload)
         {
           this.VersionText.Content = "需要下载游戏";
         }
         else
         {
-          bool needUpdate = this._needUpdate;
-          if (needUpdate)
+          if (this._needUpdate)
           {
             this.VersionText.Content = "需要更新游戏";
           }
@@ -1403,8 +1362,7 @@ namespace VelleLio
     {
       Button button = sender as Button;
       this._selectServer = (string)button.Tag;
-      bool noServer = this._selectServer == null;
-      if (!noServer)
+      if (this._selectServer != null)
       {
         this._serverInstance._selectServerId = this._selectServer;
         this._curSrvInfo = Command.GetSrvInfoById(this._selectServer, this._showSrvList);
@@ -1415,13 +1373,11 @@ namespace VelleLio
 
     private void ShowRecommendServer()
     {
-      bool hasRecommend = this._recommentSrvInfo != null;
-      if (hasRecommend)
+      if (this._recommentSrvInfo != null)
       {
         this.RecommendText.Content = this._recommentSrvInfo.srvname;
       }
-      bool hasLastLogin = this._lastLoginSrvInfo != null;
-      if (hasLastLogin)
+      if (this._lastLoginSrvInfo != null)
       {
         this.LastLoginText.Content = this._lastLoginSrvInfo.srvname;
       }
@@ -1447,7 +1403,7 @@ namespace VelleLio
     private void JumpToServerIndex(int mul)
     {
       double contentHorizontalOffset = this.ServerIndexScroll.ContentHorizontalOffset;
-      this.ServerIndexScroll.ScrollToHorizontalOffset(contentHorizontalOffset + (double)(760 * mul));
+      this.ServerIndexScroll.ScrollToHorizontalOffset(contentHorizontalOffset + 760 * mul);
     }
 
     private void ServerIndexSelect_MouseDown(object sender, MouseButtonEventArgs e)
@@ -1458,12 +1414,10 @@ namespace VelleLio
 
     private void ServerIndexSelect_MouseMove(object sender, MouseEventArgs e)
     {
-      bool pressed = e.LeftButton == MouseButtonState.Pressed;
-      if (pressed)
+      if (e.LeftButton == MouseButtonState.Pressed)
       {
         Point position = e.GetPosition(null);
-        bool dragged = Math.Abs(position.X - this._serverIndexStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y - this._serverIndexStartPoint.Y) > SystemParameters.MinimumVerticalDragDistance;
-        if (dragged)
+        if (Math.Abs(position.X - this._serverIndexStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y - this._serverIndexStartPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
         {
           this._serverPageMoveState = false;
         }
@@ -1472,13 +1426,11 @@ namespace VelleLio
 
     private void ServerIndexSelect_MouseUp(object sender, MouseButtonEventArgs e)
     {
-      bool serverPageMoveState = this._serverPageMoveState;
-      if (serverPageMoveState)
+      if (this._serverPageMoveState)
       {
         Canvas canvas = sender as Canvas;
         int pageIndex = Convert.ToInt32(canvas.Tag);
-        bool samePage = pageIndex == this._serverPageIndex;
-        if (!samePage)
+        if (pageIndex != this._serverPageIndex)
         {
           this._serverPageIndex = pageIndex;
           this.RefreshServerIndexState();
@@ -1489,8 +1441,7 @@ namespace VelleLio
 
     private void ServerIndex_OnMouseMove(object sender, MouseEventArgs e)
     {
-      bool notPressed = e.LeftButton != MouseButtonState.Pressed;
-      if (!notPressed)
+      if (e.LeftButton == MouseButtonState.Pressed)
       {
         StackPanel stackPanel = sender as StackPanel;
         Point position = e.GetPosition(stackPanel);
@@ -1503,8 +1454,7 @@ namespace VelleLio
 
     private void ServerIndex_OnMouseDown(object sender, MouseEventArgs e)
     {
-      bool notPressed = e.LeftButton != MouseButtonState.Pressed;
-      if (!notPressed)
+      if (e.LeftButton == MouseButtonState.Pressed)
       {
         StackPanel stackPanel = sender as StackPanel;
         this._serverClickPoint = e.GetPosition(stackPanel);
@@ -1520,15 +1470,13 @@ namespace VelleLio
       StackPanel stackPanel = sender as StackPanel;
       Point position = e.GetPosition(stackPanel);
       double offsetX = this._serverClickPoint.X - position.X;
-      bool moveNext = offsetX > 100.0 && this._pageIndex < this.PageImage.Count - 1;
-      if (moveNext)
+      if (offsetX > 100.0 && this._pageIndex < this.PageImage.Count - 1)
       {
         this._pageIndex++;
       }
       else
       {
-        bool movePrevious = offsetX < -100.0 && this._pageIndex > 0;
-        if (movePrevious)
+        if (offsetX < -100.0 && this._pageIndex > 0)
         {
           this._pageIndex--;
         }
@@ -1537,8 +1485,7 @@ namespace VelleLio
 
     private void ServerIndex_OnMouseUp(object sender, MouseEventArgs e)
     {
-      bool released = e.LeftButton == MouseButtonState.Released && this._serverMoveState;
-      if (released)
+      if (e.LeftButton == MouseButtonState.Released && this._serverMoveState)
       {
         this.ServerIndex_OnMouseEvent(sender, e);
       }
@@ -1546,8 +1493,7 @@ namespace VelleLio
 
     private void ServerIndex_OnMouseLeave(object sender, MouseEventArgs e)
     {
-      bool serverMoveState = this._serverMoveState;
-      if (serverMoveState)
+      if (this._serverMoveState)
       {
         this.ServerIndex_OnMouseEvent(sender, e);
       }
@@ -1561,12 +1507,10 @@ namespace VelleLio
 
     private void PageImageMouseMove(object sender, MouseEventArgs e)
     {
-      bool pressed = e.LeftButton == MouseButtonState.Pressed;
-      if (pressed)
+      if (e.LeftButton == MouseButtonState.Pressed)
       {
         Point position = e.GetPosition(null);
-        bool dragged = Math.Abs(position.X - this._imageStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y - this._imageStartPoint.Y) > SystemParameters.MinimumVerticalDragDistance;
-        if (dragged)
+        if (Math.Abs(position.X - this._imageStartPoint.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(position.Y - this._imageStartPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
         {
           this._imageMoveState = false;
         }
@@ -1576,8 +1520,7 @@ namespace VelleLio
     private void PageImageMouseUp(object sender, RoutedEventArgs e)
     {
       Point position = Mouse.GetPosition(e.Source as FrameworkElement);
-      bool ignore = !this._imageMoveState || this.ImageScroll.Height - position.Y < 45.0;
-      if (!ignore)
+      if (this._imageMoveState && this.ImageScroll.Height - position.Y >= 45.0)
       {
         try
         {
@@ -1598,8 +1541,7 @@ namespace VelleLio
 
     private void UIElement_OnMouseMove(object sender, MouseEventArgs e)
     {
-      bool notPressed = e.LeftButton != MouseButtonState.Pressed;
-      if (!notPressed)
+      if (e.LeftButton == MouseButtonState.Pressed)
       {
         StackPanel stackPanel = sender as StackPanel;
         Point position = e.GetPosition(stackPanel);
@@ -1612,8 +1554,7 @@ namespace VelleLio
 
     private void Content_OnMouseDown(object sender, MouseEventArgs e)
     {
-      bool notPressed = e.LeftButton != MouseButtonState.Pressed;
-      if (!notPressed)
+      if (e.LeftButton == MouseButtonState.Pressed)
       {
         StackPanel stackPanel = sender as StackPanel;
         this._pageClickPoint = e.GetPosition(stackPanel);
@@ -1629,15 +1570,13 @@ namespace VelleLio
       StackPanel stackPanel = sender as StackPanel;
       Point position = e.GetPosition(stackPanel);
       double offsetX = this._pageClickPoint.X - position.X;
-      bool moveNext = offsetX > 100.0 && this._pageIndex < this.PageImage.Count - 1;
-      if (moveNext)
+      if (offsetX > 100.0 && this._pageIndex < this.PageImage.Count - 1)
       {
         this._pageIndex++;
       }
       else
       {
-        bool movePrevious = offsetX < -100.0 && this._pageIndex > 0;
-        if (movePrevious)
+        if (offsetX < -100.0 && this._pageIndex > 0)
         {
           this._pageIndex--;
         }
@@ -1647,8 +1586,7 @@ namespace VelleLio
 
     private void Content_OnMouseUp(object sender, MouseEventArgs e)
     {
-      bool released = e.LeftButton == MouseButtonState.Released && this._pageMoveState;
-      if (released)
+      if (e.LeftButton == MouseButtonState.Released && this._pageMoveState)
       {
         this.Page_OnMouseUp(sender, e);
       }
@@ -1656,8 +1594,7 @@ namespace VelleLio
 
     private void Content_OnMouseLeave(object sender, MouseEventArgs e)
     {
-      bool pageMoveState = this._pageMoveState;
-      if (pageMoveState)
+      if (this._pageMoveState)
       {
         this.Page_OnMouseUp(sender, e);
       }
@@ -1666,8 +1603,7 @@ namespace VelleLio
     private void PageButtonClick(object sender, MouseEventArgs e)
     {
       int pageIndex = Convert.ToInt32(((Image)sender).Tag);
-      bool otherPage = pageIndex != this._pageIndex;
-      if (otherPage)
+      if (pageIndex != this._pageIndex)
       {
         this._pageIndex = pageIndex;
       }
@@ -1711,22 +1647,19 @@ namespace VelleLio
       }
       int resolutionIndex = this._serverInstance._resolutionIndex;
       string[] resolutionTable = Utils.getResolutionTable();
-      bool hasResolution = xmlElement.HasAttribute("Resolution");
-      if (hasResolution)
+      if (xmlElement.HasAttribute("Resolution"))
       {
         string attribute = xmlElement.GetAttribute("Resolution");
         for (int i = 0; i < resolutionTable.Count<string>(); i++)
         {
-          bool matches = resolutionTable[i] == attribute;
-          if (matches)
+          if (resolutionTable[i] == attribute)
           {
             resolutionIndex = i + 1;
             break;
           }
         }
       }
-      bool notSet = resolutionIndex < 1;
-      if (notSet)
+      if (resolutionIndex < 1)
       {
         resolutionIndex = Utils.GetDefaultResolutionIndex();
       }
@@ -1759,8 +1692,7 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         Utils.OpenUrl(modelDataByGame.strategyURL);
       }
@@ -1770,8 +1702,7 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         Utils.OpenUrl(modelDataByGame.homeURL);
       }
@@ -1781,8 +1712,7 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         Utils.OpenUrl(modelDataByGame.rechargeURL);
       }
@@ -1792,8 +1722,7 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         Utils.OpenUrl(modelDataByGame.giftUrl);
       }
@@ -1803,8 +1732,7 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         Utils.OpenUrl(modelDataByGame.helpURL);
       }
@@ -1814,8 +1742,7 @@ namespace VelleLio
     {
       string selectGame = this._serverInstance._selectGame;
       ModelData modelDataByGame = this._serverInstance.GetModelDataByGame(selectGame);
-      bool noModel = modelDataByGame == null;
-      if (!noModel)
+      if (modelDataByGame != null)
       {
         Utils.OpenUrl(modelDataByGame.noticeMoreURL);
       }
@@ -1823,18 +1750,15 @@ namespace VelleLio
 
     private void NoticeClick(object sender, MouseButtonEventArgs e)
     {
-      bool noNotices = this._noticeList == null;
-      if (!noNotices)
+      if (this._noticeList != null)
       {
-        bool emptyNotices = this._noticeList.news.Count < 1;
-        if (!emptyNotices)
+        if (this._noticeList.news.Count > 0)
         {
           try
           {
             int index = (int)((Label)sender).Tag;
             NoticeData noticeData = this._noticeList.news[index];
-            bool hasNotice = noticeData != null;
-            if (hasNotice)
+            if (noticeData != null)
             {
               Utils.OpenUrl(noticeData.url);
             }
@@ -1854,16 +1778,13 @@ namespace VelleLio
       this._dispatcherTimer.Tick += this.dispatcherTimer_Tick;
       this._dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
       this._dispatcherTimer.Start();
-      bool enoughClicks = this._userClickTimes == 6;
-      if (enoughClicks)
+      if (this._userClickTimes == 6)
       {
         this._userClickTimes = 0;
-        bool canCheck = !this._serverInstance._isWhiteIp && this._serverInstance._selfIp != null && this._serverInstance._selfIp.Length > 0;
-        if (canCheck)
+        if (!this._serverInstance._isWhiteIp && this._serverInstance._selfIp != null && this._serverInstance._selfIp.Length > 0)
         {
           this._serverInstance._isWhiteIp = this.CheckWhiteList();
-          bool isWhiteIp = this._serverInstance._isWhiteIp;
-          if (isWhiteIp)
+          if (this._serverInstance._isWhiteIp)
           {
             this.RequestServerList(this._serverInstance._selectGame);
           }
@@ -1880,13 +1801,11 @@ namespace VelleLio
     private bool CheckWhiteList()
     {
       string selfIp = this._serverInstance._selfIp;
-      bool hasWhiteList = this._srvList != null && this._srvList.whitelist != null;
-      if (hasWhiteList)
+      if (this._srvList != null && this._srvList.whitelist != null)
       {
         foreach (string ip in this._srvList.whitelist)
         {
-          bool matches = ip == selfIp;
-          if (matches)
+          if (ip == selfIp)
           {
             return true;
           }
@@ -1949,12 +1868,10 @@ namespace VelleLio
 
     private void LoginBack()
     {
-      bool needRealName = this._serverInstance._needRealName;
-      if (needRealName)
+      if (this._serverInstance._needRealName)
       {
         string fcm = (this._SDKController._fcm != null && this._SDKController._fcm.Length > 0) ? this._SDKController._fcm : this._SDKController._realName;
-        bool notVerified = fcm == null || fcm == "0";
-        if (notVerified)
+        if (fcm == null || fcm == "0")
         {
           this._SDKController._token = "";
           this.RefreshAccount();
@@ -1965,8 +1882,7 @@ namespace VelleLio
         }
       }
       this.RefreshAccount();
-      bool firstInstall = this._firstInstall;
-      if (firstInstall)
+      if (this._firstInstall)
       {
         this.StartGame(true);
       }
@@ -1992,15 +1908,13 @@ namespace VelleLio
 
     private void AccountLogin()
     {
-      bool hasToken = this._SDKController.CheckToken();
-      if (hasToken)
+      if (this._SDKController.CheckToken())
       {
         this.StartGame(true);
       }
       else
       {
-        bool accountValid = this.CheckAccount(true);
-        if (accountValid)
+        if (this.CheckAccount(true))
         {
           JObject loginParam = new JObject
           {
@@ -2017,8 +1931,7 @@ namespace VelleLio
               this._serverInstance._selectServerId
             }
           };
-          bool loggedIn = this._SDKController.RequestLogin(loginParam);
-          if (loggedIn)
+          if (this._SDKController.RequestLogin(loginParam))
           {
             base.Dispatcher.Invoke(new LoginDel(this.LoginSuccess));
           }
@@ -2036,37 +1949,32 @@ namespace VelleLio
       string account = this.AccountBox.Text;
       string password = this.PasswordBox.Password;
       string tip = "";
-      bool noAccount = account.Length < 1;
-      if (noAccount)
+      if (account.Length < 1)
       {
         tip = "请输入账号";
       }
       else
       {
-        bool noPassword = password.Length < 1;
-        if (noPassword)
+        if (password.Length < 1)
         {
           tip = "请输入密码";
         }
         else
         {
-          bool badAccountLength = account.Length < 1 || account.Length > 20;
-          if (badAccountLength)
+          if (account.Length < 1 || account.Length > 20)
           {
             tip = "账号长度必须是6-20位";
           }
           else
           {
-            bool badPasswordLength = password.Length < 1 || password.Length > 20;
-            if (badPasswordLength)
+            if (password.Length < 1 || password.Length > 20)
             {
               tip = "密码长度必须是6-20位";
             }
           }
         }
       }
-      bool hasTip = tip.Length > 0;
-      if (hasTip)
+      if (tip.Length > 0)
       {
         if (showTips)
         {
@@ -2083,12 +1991,10 @@ namespace VelleLio
       {
         this.RequestBg();
         this.RequestModelList();
-        bool firstInstall = this._firstInstall;
-        if (firstInstall)
+        if (this._firstInstall)
         {
           bool hasPlaceAccount = false;
-          bool notNetbar = !this._serverInstance._isNetbar;
-          if (notNetbar)
+          if (!this._serverInstance._isNetbar)
           {
             hasPlaceAccount = this._SDKController.GetPlaceAccount();
           }
@@ -2115,8 +2021,7 @@ namespace VelleLio
 
     private void RefreshAccount()
     {
-      bool hasSavedAccount = this._xmlRoot.HasAttribute("account") && this._xmlRoot.HasAttribute("password");
-      if (hasSavedAccount)
+      if (this._xmlRoot.HasAttribute("account") && this._xmlRoot.HasAttribute("password"))
       {
         this.AccountBox.Text = this._xmlRoot.GetAttribute("account");
         this.PasswordBox.Password = Utils.UnprotectPassword(this._xmlRoot.GetAttribute("password"));
@@ -2126,8 +2031,7 @@ namespace VelleLio
       this.CurLoginGrid.Visibility = (hasToken ? Visibility.Visible : Visibility.Hidden);
       this.ThirdLoginGrid.Visibility = (hasToken ? Visibility.Hidden : Visibility.Visible);
       string uname = this._SDKController._uname;
-      bool hasName = uname != null && uname.Length > 0;
-      if (hasName)
+      if (uname != null && uname.Length > 0)
       {
         this.CurLoginText.Content = uname;
       }
@@ -2142,8 +2046,7 @@ namespace VelleLio
 
     private void Btn_Recommend_Click(object sender, RoutedEventArgs e)
     {
-      bool hasRecommend = this._recommentSrvInfo != null;
-      if (hasRecommend)
+      if (this._recommentSrvInfo != null)
       {
         this._serverInstance._selectServerId = this._recommentSrvInfo.srvid;
         this._curSrvInfo = this._recommentSrvInfo;
@@ -2153,8 +2056,7 @@ namespace VelleLio
 
     private void Btn_LastLogin_Click(object sender, RoutedEventArgs e)
     {
-      bool hasLastLogin = this._lastLoginSrvInfo != null;
-      if (hasLastLogin)
+      if (this._lastLoginSrvInfo != null)
       {
         this._serverInstance._selectServerId = this._lastLoginSrvInfo.srvid;
         this._curSrvInfo = this._lastLoginSrvInfo;
@@ -2172,19 +2074,16 @@ namespace VelleLio
     private void RequestBg()
     {
       string bgUrl = Command.RequestBgUrl();
-      bool noUrl = bgUrl == null || bgUrl.Length < 1;
-      if (!noUrl)
+      if (bgUrl != null && bgUrl.Length > 0)
       {
         string fileName = Path.GetFileName(bgUrl);
         string launcherBgPath = Utils.GetLauncherBgPath();
-        bool missingDirectory = !Directory.Exists(launcherBgPath);
-        if (missingDirectory)
+        if (!Directory.Exists(launcherBgPath))
         {
           Directory.CreateDirectory(launcherBgPath);
         }
         string localBgPath = launcherBgPath + fileName;
-        bool exists = File.Exists(localBgPath);
-        if (exists)
+        if (File.Exists(localBgPath))
         {
           this.BgImage.Source = new BitmapImage(new Uri(localBgPath));
         }
