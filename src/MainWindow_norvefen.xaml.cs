@@ -850,40 +850,25 @@ namespace VelleLio
       {
         result = "请选择游戏";
       }
-      else
+      else if (this._serverInstance._selectServerId == null || this._serverInstance._selectServerId.Length < 1)
       {
-        if (this._serverInstance._selectServerId == null || this._serverInstance._selectServerId.Length < 1)
-        {
-          result = "请选择服务器";
-        }
-        else
-        {
-          if (Process.GetProcessesByName(gameName).ToList().Count >= this._clientMax)
-          {
-            result = "最多只能运行3个游戏客户端";
-          }
-          else
-          {
-            if (this._curSrvInfo == null)
-            {
-              result = "没有选择服务器";
-            }
-            else
-            {
-              if (this._curSrvInfo.state == "4" && !this._serverInstance._isWhiteIp)
-              {
-                result = "服务器正在维护";
-              }
-              else
-              {
-                if (!this._SDKController.CheckToken() && !this.CheckAccount(false))
-                {
-                  result = "请先登陆";
-                }
-              }
-            }
-          }
-        }
+        result = "请选择服务器";
+      }
+      else if (Process.GetProcessesByName(gameName).ToList().Count >= this._clientMax)
+      {
+        result = "最多只能运行3个游戏客户端";
+      }
+      else if (this._curSrvInfo == null)
+      {
+        result = "没有选择服务器";
+      }
+      else if (this._curSrvInfo.state == "4" && !this._serverInstance._isWhiteIp)
+      {
+        result = "服务器正在维护";
+      }
+      else if (!this._SDKController.CheckToken() && !this.CheckAccount(false))
+      {
+        result = "请先登陆";
       }
       if (!this._firstInstall)
       {
@@ -1113,19 +1098,16 @@ namespace VelleLio
         Command.RenameFontFile(this._serverInstance._selectGame);
         this.DownloadHttpFile(gameUrl, dstFilePath, gameFilePath, this._serverInstance._selectGame);
       }
+      else if (this._needUpdate)
+      {
+        string updateUrl = this._serverInstance.GetUpdateUrl(this._serverInstance._selectGame);
+        string updatePath = this._serverInstance.GetUpdatePath(this._serverInstance._selectGame);
+        string gameFilePath = Utils.getGameFilePath(this._serverInstance._selectGame);
+        this.DownloadHttpFile(updateUrl, updatePath, gameFilePath, this._serverInstance._selectGame);
+      }
       else
       {
-        if (this._needUpdate)
-        {
-          string updateUrl = this._serverInstance.GetUpdateUrl(this._serverInstance._selectGame);
-          string updatePath = this._serverInstance.GetUpdatePath(this._serverInstance._selectGame);
-          string gameFilePath = Utils.getGameFilePath(this._serverInstance._selectGame);
-          this.DownloadHttpFile(updateUrl, updatePath, gameFilePath, this._serverInstance._selectGame);
-        }
-        else
-        {
-          this.StartGame(false);
-        }
+        this.StartGame(false);
       }
     }
 
@@ -1344,16 +1326,13 @@ namespace VelleLio
         {
           this.VersionText.Content = "需要下载游戏";
         }
+        else if (this._needUpdate)
+        {
+          this.VersionText.Content = "需要更新游戏";
+        }
         else
         {
-          if (this._needUpdate)
-          {
-            this.VersionText.Content = "需要更新游戏";
-          }
-          else
-          {
-            this.VersionText.Content = "当前已是最新版本";
-          }
+          this.VersionText.Content = "当前已是最新版本";
         }
       }
     }
@@ -1474,12 +1453,9 @@ namespace VelleLio
       {
         this._pageIndex++;
       }
-      else
+      else if (offsetX < -100.0 && this._pageIndex > 0)
       {
-        if (offsetX < -100.0 && this._pageIndex > 0)
-        {
-          this._pageIndex--;
-        }
+        this._pageIndex--;
       }
     }
 
@@ -1574,12 +1550,9 @@ namespace VelleLio
       {
         this._pageIndex++;
       }
-      else
+      else if (offsetX < -100.0 && this._pageIndex > 0)
       {
-        if (offsetX < -100.0 && this._pageIndex > 0)
-        {
-          this._pageIndex--;
-        }
+        this._pageIndex--;
       }
       this.JumpToTargetScrollView();
     }
@@ -1912,29 +1885,26 @@ namespace VelleLio
       {
         this.StartGame(true);
       }
-      else
+      else if (this.CheckAccount(true))
       {
-        if (this.CheckAccount(true))
+        JObject loginParam = new JObject
         {
-          JObject loginParam = new JObject
           {
-            {
-              "account",
-              this.AccountBox.Text
-            },
-            {
-              "password",
-              this.PasswordBox.Password
-            },
-            {
-              "serverId",
-              this._serverInstance._selectServerId
-            }
-          };
-          if (this._SDKController.RequestLogin(loginParam))
+            "account",
+            this.AccountBox.Text
+          },
           {
-            base.Dispatcher.Invoke(new LoginDel(this.LoginSuccess));
+            "password",
+            this.PasswordBox.Password
+          },
+          {
+            "serverId",
+            this._serverInstance._selectServerId
           }
+        };
+        if (this._SDKController.RequestLogin(loginParam))
+        {
+          base.Dispatcher.Invoke(new LoginDel(this.LoginSuccess));
         }
       }
     }
@@ -1953,26 +1923,17 @@ namespace VelleLio
       {
         tip = "请输入账号";
       }
-      else
+      else if (password.Length < 1)
       {
-        if (password.Length < 1)
-        {
-          tip = "请输入密码";
-        }
-        else
-        {
-          if (account.Length < 1 || account.Length > 20)
-          {
-            tip = "账号长度必须是6-20位";
-          }
-          else
-          {
-            if (password.Length < 1 || password.Length > 20)
-            {
-              tip = "密码长度必须是6-20位";
-            }
-          }
-        }
+        tip = "请输入密码";
+      }
+      else if (account.Length < 1 || account.Length > 20)
+      {
+        tip = "账号长度必须是6-20位";
+      }
+      else if (password.Length < 1 || password.Length > 20)
+      {
+        tip = "密码长度必须是6-20位";
       }
       if (tip.Length > 0)
       {
