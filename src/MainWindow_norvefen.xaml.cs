@@ -155,14 +155,14 @@ namespace VelleLio
 
     private void InitEffect()
     {
-      List<string> list = new List<string>();
+      List<string> frames = new List<string>();
       for (int i = 0; i < 8; i++)
       {
         string framePath = string.Format("pack://application:,,,/Resources/res_norvefen/effect/{0}.png", i.ToString().PadLeft(4, '0'));
-        list.Add(framePath);
+        frames.Add(framePath);
       }
-      AnimManage.AddEffect(this.LeftLightImage, list);
-      AnimManage.AddEffect(this.RightLightImage, list);
+      AnimManage.AddEffect(this.LeftLightImage, frames);
+      AnimManage.AddEffect(this.RightLightImage, frames);
     }
 
     private void InitUserData()
@@ -215,14 +215,14 @@ namespace VelleLio
       }
       this._serverInstance._isNetbar = netbar != null && netbar.Length > 0;
       this._serverInstance._isOpenFcm = true;
-      List<string> list = Utils.GetInstallParams(installName, installCMD, 2);
-      if (list.Count == 2)
+      List<string> installParams = Utils.GetInstallParams(installName, installCMD, 2);
+      if (installParams.Count == 2)
       {
-        this._serverInstance.agent_id = list[0];
-        this._serverInstance.place_id = list[1];
+        this._serverInstance.agent_id = installParams[0];
+        this._serverInstance.place_id = installParams[1];
       }
-      string value = Utils.GetMacAddressByNetworkInformation(false);
-      this._xmlRoot.SetAttribute("MAC", value);
+      string mac = Utils.GetMacAddressByNetworkInformation(false);
+      this._xmlRoot.SetAttribute("MAC", mac);
       string launcherVersion = "";
       if (this._xmlRoot.HasAttribute("LauncherVersion"))
       {
@@ -486,11 +486,11 @@ namespace VelleLio
           this._isReport = true;
         }
         bool newPlayer = this._firstInstall && !this._serverInstance.IsRealHaveRole();
-        string title;
-        JObject data;
-        Command.GetRecommentServer(this._srvList, out title, out data);
+        string recommentId;
+        JObject recommentlist;
+        Command.GetRecommentServer(this._srvList, out recommentId, out recommentlist);
         this._recommentSrvInfo = null;
-        Command.GetShowServerList(this._srvList, newPlayer, title, data, out this._recommentSrvInfo, out this._allSrvList, out this._filterSrvList);
+        Command.GetShowServerList(this._srvList, newPlayer, recommentId, recommentlist, out this._recommentSrvInfo, out this._allSrvList, out this._filterSrvList);
         this._showSrvList = (this._serverInstance._isWhiteIp ? this._allSrvList : this._filterSrvList);
         this._groupList = Command.GetGroupData(this._showSrvList, this._srvList, this._serverShowCount);
         this._selectServer = null;
@@ -1034,7 +1034,7 @@ namespace VelleLio
           catch (Exception)
           {
           }
-          string[] array = new string[]
+          string[] args = new string[]
           {
             this._curSrvInfo.srvip,
             this._curSrvInfo.port,
@@ -1043,7 +1043,7 @@ namespace VelleLio
           bool started = false;
           try
           {
-            started = Command.StartProcess(gameStartPath, array);
+            started = Command.StartProcess(gameStartPath, args);
           }
           catch (Exception)
           {
@@ -1623,7 +1623,7 @@ namespace VelleLio
       if (xmlElement.HasAttribute("Resolution"))
       {
         string attribute = xmlElement.GetAttribute("Resolution");
-        for (int i = 0; i < resolutionTable.Count<string>(); i++)
+        for (int i = 0; i < resolutionTable.Length; i++)
         {
           if (resolutionTable[i] == attribute)
           {
