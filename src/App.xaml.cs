@@ -28,8 +28,8 @@ namespace VelleLio
 
         private static string ReplaceHost(string url, string server)
         {
-            int path = url.IndexOf('/', url.IndexOf("://") + 3);
-            return server.TrimEnd('/') + url.Substring(path);
+            int pathStart = url.IndexOf('/', url.IndexOf("://") + 3);
+            return server.TrimEnd('/') + url.Substring(pathStart);
         }
     }
 }

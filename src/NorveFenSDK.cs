@@ -97,12 +97,12 @@ namespace VelleLio
             string query = Utils.BuildQuery(paramsDic);
             string sign = Utils.Md5(query + secret_key, true);
             query = query + "&sign=" + sign;
-            byte[] data1 = Encoding.UTF8.GetBytes(query);
+            byte[] postData = Encoding.UTF8.GetBytes(query);
             try
             {
                 bool success;
                 string resText;
-                Command.HttpPost(tokenUrl, data1, out success, out resText);
+                Command.HttpPost(tokenUrl, postData, out success, out resText);
                 if (success)
                 {
                     JArray jarr = Utils.GetHttpJson(resText);
@@ -341,13 +341,13 @@ namespace VelleLio
             string query = Utils.BuildQuery(paramsDic);
             string sign = Utils.Md5(query + secret_key, true);
             query = query + "&sign=" + sign;
-            byte[] data1 = Encoding.UTF8.GetBytes(query);
+            byte[] postData = Encoding.UTF8.GetBytes(query);
 
             try
             {
                 bool success;
                 string resText;
-                Command.HttpPost(place_accountUrl, data1, out success, out resText);
+                Command.HttpPost(place_accountUrl, postData, out success, out resText);
                 if (success)
                 {
                     JArray jarr = Utils.GetHttpJson(resText);
@@ -400,12 +400,12 @@ namespace VelleLio
             string query = Utils.BuildQuery(paramsDic);
             string sign = Utils.Md5(query + secret_key, true);
             query = query + "&sign=" + sign;
-            byte[] data1 = Encoding.UTF8.GetBytes(query);
+            byte[] postData = Encoding.UTF8.GetBytes(query);
             try
             {
                 bool success;
                 string resText;
-                Command.HttpPost(tokenUrl, data1, out success, out resText);
+                Command.HttpPost(tokenUrl, postData, out success, out resText);
                 if (success)
                 {
                     JArray jarr = Utils.GetHttpJson(resText);
@@ -477,12 +477,12 @@ namespace VelleLio
             paramsDic.Add("browser_version", browser);
             paramsDic.Add("resolution", string.Format("{0}x{1}", screenWidth, screenHeight));
             string query = Utils.BuildQuery(paramsDic);
-            byte[] data1 = Encoding.UTF8.GetBytes(query);
+            byte[] postData = Encoding.UTF8.GetBytes(query);
             try
             {
                 bool success;
                 string resText;
-                Command.HttpPost(reportUrl, data1, out success, out resText);
+                Command.HttpPost(reportUrl, postData, out success, out resText);
             }
             catch
             {

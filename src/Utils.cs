@@ -194,18 +194,18 @@ namespace VelleLio
                 pwd = Encode(str);
             }
 
-            string cl1 = string.Empty;
+            string hash = string.Empty;
             if (string.IsNullOrEmpty(pwd))
             {
-                return cl1;
+                return hash;
             }
 
             using (MD5 md5Hash = MD5.Create())
             {
-                cl1 = GetMd5Hash(md5Hash, pwd);
+                hash = GetMd5Hash(md5Hash, pwd);
             }
 
-            return cl1;
+            return hash;
         }
 
         /// <summary> 进行MD5加密 </summary>
