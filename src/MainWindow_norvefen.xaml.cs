@@ -235,7 +235,7 @@ namespace VelleLio
     {
       try
       {
-        base.DragMove();
+        this.DragMove();
       }
       catch
       {
@@ -300,12 +300,12 @@ namespace VelleLio
     private void Btn_Close_Click(object sender, RoutedEventArgs e)
     {
       this._xmlDoc.Save(Utils.getUserDataPath());
-      base.Close();
+      this.Close();
     }
 
     private void Btn_Mini_Click(object sender, RoutedEventArgs e)
     {
-      base.WindowState = WindowState.Minimized;
+      this.WindowState = WindowState.Minimized;
     }
 
     private void ModelListCallback(object asyObj, string respStr, int statusCode, WebException webEx)
@@ -336,7 +336,7 @@ namespace VelleLio
           this._serverInstance._selectGame = this._serverInstance._modelList.modData[0].id;
         }
         this._serverInstance.RefreshRealName(this._serverInstance._selectGame);
-        base.Dispatcher.Invoke(delegate
+        this.Dispatcher.Invoke(delegate
         {
           this.ShowGameList(this._serverInstance._modelList);
           this.RefreshGame();
@@ -366,7 +366,7 @@ namespace VelleLio
           {
             this._serverInstance._selectGame = this._serverInstance._modelList.modData[0].id;
           }
-          base.Dispatcher.Invoke(delegate
+          this.Dispatcher.Invoke(delegate
           {
             this.ShowGameList(this._serverInstance._modelList);
             this.RefreshGame();
@@ -518,7 +518,7 @@ namespace VelleLio
           this._recommentSrvInfo = this._showSrvList[index];
         }
         this._serverInstance._selectServerId = this._selectServer;
-        base.Dispatcher.Invoke(delegate
+        this.Dispatcher.Invoke(delegate
         {
           if (this.ServerListLayer.Visibility == Visibility.Visible)
           {
@@ -531,7 +531,7 @@ namespace VelleLio
         });
         if (this._firstInstall)
         {
-          base.Dispatcher.Invoke(new OnStartGame(this.StartGameBegin));
+          this.Dispatcher.Invoke(new OnStartGame(this.StartGameBegin));
         }
       }
       catch
@@ -802,7 +802,7 @@ namespace VelleLio
         {
           this.progressWindow.Close();
           this.progressWindow = null;
-          base.WindowState = WindowState.Minimized;
+          this.WindowState = WindowState.Minimized;
         }
         catch (Exception)
         {
@@ -906,12 +906,12 @@ namespace VelleLio
             {
               this.progressWindow = new ProgressWindow_norvefen();
               this.progressWindow.Owner = this;
-              base.Hide();
+              this.Hide();
               this.progressWindow.ShowDialog();
             }
             try
             {
-              base.WindowState = WindowState.Minimized;
+              this.WindowState = WindowState.Minimized;
             }
             catch (Exception)
             {
@@ -1076,7 +1076,7 @@ namespace VelleLio
           }
           try
           {
-            base.WindowState = WindowState.Minimized;
+            this.WindowState = WindowState.Minimized;
           }
           catch (Exception)
           {
@@ -1904,7 +1904,7 @@ namespace VelleLio
         };
         if (this._SDKController.RequestLogin(loginParam))
         {
-          base.Dispatcher.Invoke(new LoginDel(this.LoginSuccess));
+          this.Dispatcher.Invoke(new LoginDel(this.LoginSuccess));
         }
       }
     }
@@ -1948,7 +1948,7 @@ namespace VelleLio
 
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
-      base.Dispatcher.Invoke(new Action(delegate
+      this.Dispatcher.Invoke(new Action(delegate
       {
         this.RequestBg();
         this.RequestModelList();
@@ -1969,7 +1969,7 @@ namespace VelleLio
           }
           else
           {
-            base.Dispatcher.Invoke(new Action(delegate
+            this.Dispatcher.Invoke(new Action(delegate
             {
               RegistWindow_norvefen registWindow = new RegistWindow_norvefen(new RegisterDel(this.RegisterSuccess));
               registWindow.Owner = this;
